@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+namespace RENNETEC
+{
+    public class ZenmeTra
+    {
+        const string mLogPath = ".\\log\\";
+        private StreamWriter mStreamWriter;
+        public static readonly ZenmeTra Instance = new ZenmeTra();
+        public delegate void ShowMsgCallBack(string s);
+        private ZenmeTra()
+        {
+            if (!Directory.Exists(mLogPath))
+            {
+                Directory.CreateDirectory(mLogPath);
+            }
+            string fn = mLogPath+"log_"+DateTime.Now.ToString("yyyy_MM_dd")+".txt";
+            mStreamWriter = new StreamWriter(fn, true);
+        }
+
+        public static string byteToString(byte[] value)
+        {
+            string result = "";
+            foreach (byte i in value)
+            {
+                string s = string.Format("{0:X2}", Convert.ToInt32(i));
+                result += (s + " ");
+            }
+            return result;
+        }
+
+        public string WriteInfo(string message)
+        {
+            return WriteInfo("{0}", message);
+        }
+
+        public string WriteInfo(string format, params object[] obj)
+        {
+            string s = string.Format("[{0}] {1}", DateTime.Now.ToString("HH:mm:ss.fff"),
+                string.Format(format, obj));
+            try
+            {
+                mStreamWriter.WriteLine(s);
+                mStreamWriter.Flush();
+            }
+            catch
+            {
+            }
+
+            return s;
+        }
+
+        public void WriteLine(string msg)
+        {
+            try
+            {
+                mStreamWriter.WriteLine(msg);
+                mStreamWriter.Flush();
+            }
+            catch
+            {
+            }
+        }
+
+    }
+}

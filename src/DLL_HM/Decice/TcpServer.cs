@@ -1,0 +1,105 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace DataCollection
+{
+    internal class TcpServer : StreamDevice
+    {
+        public void ClientAccepted(IAsyncResult ar)
+        {
+            var listener = ar.AsyncState as Socket;
+            try
+            {
+                if (listener != null)
+                {
+                    Socket client = listener.EndAccept(ar);
+                    var totalAdd = (IPEndPoint) client.RemoteEndPoint;
+                    mConn = client;
+                    client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+                }
+            }
+            catch (Exception)
+            {
+                // ignored
+            }
+        }
+
+        public override void Close()
+        {
+            if (mConn != null)
+            {
+                mConn.Shutdown(SocketShutdown.Both);
+                mConn.Close();
+                mConn = null;
+            }
+
+            mSocket.Close();
+        }
+
+        public override void Open()
+        {
+            mBuffer = new byte[mBufferSize];
+            mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            mSocket.Bind(new IPEndPoint(IPAddress.Any, mPort));
+            mSocket.Listen(10);
+            mSocket.BeginAccept(ClientAccepted, mSocket);
+        }
+
+        public void ReceiveMessage(IAsyncResult ar)
+        {
+            var client = ar.AsyncState as Socket;
+            if (client != null)
+            {
+                var totalAdd = (IPEndPoint) client.RemoteEndPoint;
+                int buflen = client.EndReceive(ar);
+                if (buflen > 0)
+                {
+                    var data = new byte[buflen];
+                    Array.Copy(mBuffer, 0, data, 0, buflen);
+                    AddReadData(data);
+                }
+
+                client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+            }
+        }
+
+        public override void Write(byte[] msg)
+        {
+            if (mConn == null)
+                throw new Exception("Connection does not exist");
+            mConn.BeginSend(msg, 0, msg.Length, SocketFlags.None, null, null);
+        }
+
+        #region 属性
+
+        public override string Type
+        {
+            get { return "TcpServer"; }
+        }
+
+        public int ListenPort
+        {
+            get { return mPort; }
+            set { mPort = value; }
+        }
+
+        public int BufferSize
+        {
+            get { return mBufferSize; }
+            set { mBufferSize = value; }
+        }
+
+        #endregion
+
+        #region 数据成员
+
+        private int mPort = 9981;
+        private int mBufferSize = 1024;
+        private byte[] mBuffer;
+        private Socket mSocket;
+        private Socket mConn;
+
+        #endregion
+    }
+}

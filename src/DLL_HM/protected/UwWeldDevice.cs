@@ -1,0 +1,166 @@
+using RENNETEC;
+using System;
+using System.IO.Ports;
+
+namespace DataCollection
+{
+    /// <summary>
+    /// 联赢激光日焊接设备
+    /// </summary>
+    public class UwWeldDevice : Device
+    {
+        #region 构造函数
+
+        public UwWeldDevice()
+        {
+            mSerialPort.BaudRate = 19200;
+            mSerialPort.Parity = Parity.Even;
+
+            Status = "未连接";
+        }
+
+        #endregion
+
+        #region 公共函数
+
+        public override void Close()
+        {
+            if (mSerialPort != null)
+            {
+                mSerialPort.Close();
+                Status = "断开连接";
+            }
+        }
+
+        public bool FetchResult(int timeout)
+        {
+            try
+            {
+                //接收一路结果
+                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 01 ");
+                mSerialPort.Write(WELD_POWER_CMD, 0, WELD_POWER_CMD.Length);
+
+                mSerialPort.ReadTimeout = timeout;
+                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 03 , timeout=" + timeout);
+                var buffer = new byte[73];
+
+                int readLen = mSerialPort.Read(buffer, 0, buffer.Length);
+                string replyStr = System.Text.Encoding.Default.GetString(buffer);
+
+                ZenmeTra.Instance.WriteInfo("RFNI => " + System.Text.Encoding.Default.GetString(WELD_POWER_CMD));
+                ZenmeTra.Instance.WriteInfo("RFNI <= readLen=" + readLen);
+                ZenmeTra.Instance.WriteInfo("RFNI <= " + replyStr);
+                mPower = replyStr.Substring(9, 5);
+                
+                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 05 ");
+                mSerialPort.DiscardInBuffer();
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ZenmeTra.Instance.WriteInfo("回复异常: " + ex.Message);
+            }
+
+            return false;
+        }
+
+
+        public bool GetControl()
+        {
+            try
+            {
+                //获取控制权
+                mSerialPort.Write(RRPC_CMD, 0, RRPC_CMD.Length);
+                var buffer = new byte[3];
+                mSerialPort.Read(buffer, 0, buffer.Length);
+                ZenmeTra.Instance.WriteInfo("RRPC => " + System.Text.Encoding.Default.GetString(RRPC_CMD));
+                ZenmeTra.Instance.WriteInfo("RRPC <= " + System.Text.Encoding.Default.GetString(buffer));
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 获取控制权失败：" + ex.Message);
+            }
+
+
+            return false;
+        }
+        #endregion
+
+        #region 属性
+
+        public override void Open()
+        {
+            try
+            {
+                mSerialPort.Open();
+                if (mSerialPort.IsOpen)
+                {
+                    Status = "已连接";
+                }
+                else
+                {
+                    Status = "未连接";
+                }
+            }
+            catch (Exception ex)
+            {
+                Status = "连接失败";
+                ZenmeTra.Instance.WriteInfo("连接失败: " + ex.Message);
+                throw new Exception("打开联赢激光器失败，" + ComPort + "是否被占用" + ex.Message);
+            }
+        }
+
+        public string ComPort
+        {
+            get { return comPort; }
+            set
+            {
+                comPort = value;
+                mSerialPort.PortName = value;
+            }
+        }
+
+        public string Power
+        {
+            get { return mPower; }
+            set { mPower = value; }
+        }
+
+        public string PeakValue
+        {
+            get { return mPeakValue; }
+            set { mPeakValue = value; }
+        }
+
+        public string Pulse
+        {
+            get { return mPulse; }
+            set { mPulse = value; }
+        }
+
+        public string Frequency
+        {
+            get { return mFrequency; }
+            set { mFrequency = value; }
+        }
+
+        #endregion
+
+        #region 数据成员
+        private string mPower;
+        private string mPeakValue;
+        private string mFrequency;
+        private string mPulse;
+
+        private byte[] RRPC_CMD = new byte[] { 0x02, 0x30, 0x31, 0x52, 0x52, 0x50, 0x43, 0x03, 0x11 };//获取权限XOR校验码17
+        private byte[] WELD_POWER_CMD = new byte[] { 0x02, 0x30, 0x31, 0x52, 0x46, 0x4E, 0x49, 0x03, 0x11 };//获取参数 XOR校验码 17
+
+        string comPort;
+        SerialPort mSerialPort = new SerialPort();
+
+        #endregion
+    }
+}

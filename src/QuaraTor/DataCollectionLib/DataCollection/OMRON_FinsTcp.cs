@@ -1,0 +1,5 @@
+using HslCommunication.Profinet.Omron;
+using HslCommunication;
+namespace DataCollection
+{
+}

@@ -1,0 +1,11 @@
+namespace DataCollection
+{
+    public interface StreamDataProcessor
+    {
+        void Clear();
+        void Add(byte[] data);
+        bool HasFoundCompleteData();
+        int BytesToRead();
+        void Read(byte[] buffer);
+    }
+}

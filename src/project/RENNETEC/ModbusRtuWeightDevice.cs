@@ -1,0 +1,100 @@
+using RENNETEC;
+using HslCommunication;
+using HslCommunication.Core;
+using HslCommunication.ModBus;
+using HslCommunication.Serial;
+using System;
+
+namespace DataCollection
+{
+    public class ModbusRtuWeightDevice : Device
+    {
+        private string comPort;
+        private ModbusRtu mDevice = new ModbusRtu();
+        private int mGrossWeight;
+        private int mNetWeight;
+
+        public ModbusRtuWeightDevice()
+        {
+            Status = "未连接";
+        }
+
+        public override void Close()
+        {
+            mDevice.Close();
+            Status = "断开连接";
+        }
+
+        private float ConvertToSingle(string str)
+        {
+            if (str == null || str.Length == 0)
+                return 0;
+            str = str.Trim();
+            if (str[0] == '-')
+            {
+                str = str.Substring(1);
+                str = str.Trim();
+            }
+            try
+            {
+                return Convert.ToSingle(str);
+            }
+            catch (Exception exception)
+            {
+                ZenmeTra.Instance.WriteInfo("数据检测错误: " + exception.Message);
+            }
+            return 0;
+        }
+
+        public bool FetchResult(int timeout)
+        {
+            OperateResult<short> operateResult = mDevice.ReadInt16("080");
+            OperateResult<short> operateResult2 = mDevice.ReadInt16("081");
+            if (operateResult.IsSuccess && operateResult2.IsSuccess)
+            {
+                OperateResult<short> operateResult3 = mDevice.ReadInt16("082");
+                OperateResult<short> operateResult4 = mDevice.ReadInt16("083");
+                if (operateResult3.IsSuccess && operateResult4.IsSuccess)
+                {
+                    GrossWeight = (operateResult.Content << 16) | (operateResult2.Content & 0xFFFF);
+                    NetWeight = (operateResult3.Content << 16) | (operateResult4.Content & 0xFFFF);
+                    return true;
+                }
+                ZenmeTra.Instance.WriteInfo("重量数据检测错误: " + operateResult3.Message + "," + operateResult4.Message);
+            }
+            else
+            {
+                ZenmeTra.Instance.WriteInfo("重量数据检测错误: " + operateResult.Message + "," + operateResult2.Message);
+            }
+            return false;
+        }
+
+        public override void Open()
+        {
+            try
+            {
+                mDevice.Open();
+                Status = "已连接";
+            }
+            catch (Exception exception)
+            {
+                ZenmeTra.Instance.WriteInfo("称重仪-连接失败：" + exception.Message);
+                Status = "连接失败";
+            }
+        }
+
+        public int GrossWeight { get => mGrossWeight; set => mGrossWeight = value; }
+        public int NetWeight { get => mNetWeight; set => mNetWeight = value; }
+        public string ComPort
+        {
+            get => comPort;
+            set
+            {
+                comPort = value;
+                mDevice.SerialPortInni(ComPort);
+            }
+        }
+    }
+
+
+}
