@@ -289,7 +289,7 @@ namespace RENNETEC
 		public long QueryMaxId(Type type)
 		{
 
-			string strSQL = "select last_insert_rowid()";
+			string strSQL = "select ifnull(max(id), 0) from t_" + type.Name;
 			return Convert.ToInt64(SQLiteHelper.ExecuteScalar(mConn, strSQL));
 		}
 		/// <summary>

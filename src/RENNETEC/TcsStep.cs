@@ -94,7 +94,7 @@ namespace DataCollection
             string executablePathFile = Application.ExecutablePath;
             FileInfo execFile = new FileInfo(executablePathFile);
             string dir = execFile.DirectoryName;
-            string prodCsv = dir + "\\data\\" + DateTime.Now.ToString("yyyyMMdd.csv");
+            string prodCsv = dir + "\\data\\" + DateTime.Now.ToString("yyyyMMdd") + ".csv";
             mCsv.Open(prodCsv,false);
         }
         #endregion

@@ -91,10 +91,12 @@ namespace DataCollection
             mCheckDisableMes.Text = "屏蔽MES";
             GuiControls.Add(mCheckDisableMes);
             AddButton("测试MES", btnTestMes_clicked, true);
+            AddButton("上下限设置", btnStepLimits_clicked, true);
         }
 
         private void CreatePlcDebugControls()
         {
+            AddButton("连接PLC", btnConnPLC_clicked, true);
             AddButton("PLC调试", btnDebugPLC_clicked, true);
             AddButton("读PLC", BtnRead_Click, true);
             mTextAddress = new TextBox();

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using HslCommunication;
+using HslCommunication.Profinet.Melsec;
+using HslCommunication.Profinet.Omron;
+using PlcServer;
+using Xunit;
+
+namespace DataCollection.Tests
+{
+    public class PlcTests : IDisposable
+    {
+        private readonly StandInPlc mPlc = Retry(() => new StandInPlc(ShortPort(), ShortPort()).Start());
+
+        public void Dispose()
+        {
+            mPlc.Stop();
+        }
+
+        // PLCDevice.Port 是 short：端口取 32767 以下，被占用时换一个
+        private static int ShortPort()
+        {
+            return new Random(Guid.NewGuid().GetHashCode()).Next(20000, 32000);
+        }
+
+        private static T Retry<T>(Func<T> start)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    return start();
+                }
+                catch (SocketException) when (i < 50)
+                {
+                }
+            }
+        }
+
+        private static bool WaitFor(Func<bool> cond, int ms = 3000)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (!cond())
+            {
+                if (DateTime.Now > until) return false;
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        private PLCDevice NewPlc(bool melsec)
+        {
+            PLCDevice plc = melsec ? new MelsecPlc() : new HslOmronFinsPLC();
+            plc.Ip = "127.0.0.1";
+            plc.Port = (short)(melsec ? mPlc.McPort : mPlc.FinsPort);
+            return plc;
+        }
+
+        [Theory]
+        [InlineData(false, "D100.3")]
+        [InlineData(false, "CIO5.1")]
+        [InlineData(true, "M100")]
+        [InlineData(true, "Y1A")]
+        public void WritesAreReadBack(bool melsec, string bitAddress)
+        {
+            var plc = NewPlc(melsec);
+            plc.Open();
+            Assert.Equal("已连接", plc.Status);
+            Assert.True(plc.IsConnected);
+
+            plc.WriteBool(bitAddress, true);
+            Assert.True(mPlc.Memory.GetBool(bitAddress));
+            Assert.True(plc.ReadBool(bitAddress));
+            plc.WriteBool(bitAddress, false);
+            Assert.False(plc.ReadBool(bitAddress));
+
+            plc.WriteShort("D200", -1234);
+            Assert.Equal(-1234, mPlc.Memory.GetShort("D200"));
+            Assert.Equal(-1234, plc.ReadShort("D200"));
+            plc.WriteInt32("D210", -123456789);
+            Assert.Equal(unchecked((short)-123456789), mPlc.Memory.GetShort("D210"));
+            Assert.Equal(-123456789, plc.ReadInt32("D210"));
+            plc.WriteSingle32("D220", 3.25f);
+            Assert.Equal(3.25f, plc.ReadSingle32("D220"));
+            plc.WriteByte("D230", 0xA5);
+            Assert.Equal(0xA5, plc.ReadByte("D230"));
+            plc.WriteString("D240", "AB12C");
+            Assert.Equal("AB12C", plc.ReadString("D240", 3));
+
+            plc.Close();
+            Assert.False(plc.IsConnected);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void OpenToDeadPortThrows(bool melsec)
+        {
+            var listener = Retry(() => { var l = new TcpListener(IPAddress.Loopback, ShortPort()); l.Start(); return l; });
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var plc = NewPlc(melsec);
+            plc.Port = (short)port;
+
+            var e = Assert.ThrowsAny<Exception>(() => plc.Open());
+            Assert.StartsWith("连接失败: ", e.Message);
+            Assert.False(plc.IsConnected);
+        }
+
+        [Fact]
+        public void BadAddressesAndPlcErrorsGiveFailedResults()
+        {
+            var fins = new OmronFinsNet { IpAddress = "127.0.0.1", Port = mPlc.FinsPort, DA1 = 1 };
+            var mc = new MelsecMcNet { IpAddress = "127.0.0.1", Port = mPlc.McPort };
+            fins.SetPersistentConnection();
+            mc.SetPersistentConnection();
+            Assert.True(fins.ConnectServer().IsSuccess);
+            Assert.True(mc.ConnectServer().IsSuccess);
+
+            var results = new OperateResult[]
+            {
+                fins.ReadInt16("D40000"), fins.ReadBool("Q1"), fins.Write("D1.16", true), fins.ReadInt32("D1.2"),
+                mc.ReadInt16("D99999"), mc.ReadBool("Z1"), mc.Write("XZZ", true),
+            };
+            Assert.All(results, r => { Assert.False(r.IsSuccess); Assert.NotEmpty(r.Message); });
+
+            // 出错后连接照常可用；字地址按位写是第0位
+            Assert.True(fins.Write("D300", true).IsSuccess);
+            Assert.Equal(1, mPlc.Memory.GetShort("D300"));
+            Assert.True(mc.Write("D301.2", true).IsSuccess);
+            Assert.Equal(4, mPlc.Memory.GetShort("D301"));
+            fins.ConnectClose();
+            mc.ConnectClose();
+        }
+
+        [Theory]
+        [InlineData(IoTriggerType.TriggerByTrue)]
+        [InlineData(IoTriggerType.TriggerByFalse)]
+        [InlineData(IoTriggerType.TriggerByEdgeUp)]
+        [InlineData(IoTriggerType.TriggerByEdgeDown)]
+        public void IoLoopFiresByTriggerTypeAndResets(IoTriggerType type)
+        {
+            bool idle = type == IoTriggerType.TriggerByFalse || type == IoTriggerType.TriggerByEdgeDown;
+            var plc = NewPlc(false);
+            plc.RefreshTimeDurationMs = 20;
+            plc.HeartBeatPlcAddress = "W0.0";
+            plc.HeartBeatTimeMs = 50;
+            plc.IoEvent.TriggerType = type;
+            plc.IoEvent.AddAddress("W1.2", "启动");
+            plc.IoEvent.AddOutput("W2.0", "夹紧");
+            var fired = new List<string>();
+            plc.IoEvent.ValueChanged += (a, r) => { lock (fired) fired.Add(a); };
+            int started = 0, stopped = 0;
+            plc.WorkStarted = (p, e) => started++;
+            plc.WorkStopped = (p, e) => stopped++;
+            mPlc.Memory.SetBool("W1.2", idle);
+            mPlc.Memory.SetBool("W2.0", true);
+
+            plc.Open();
+            plc.InitOutput();
+            Assert.False(mPlc.Memory.GetBool("W2.0"));
+            plc.StartIoEventLoop();
+            Assert.Equal("IO检测中", plc.Status);
+            Assert.True(WaitFor(() => started == 1));
+            Thread.Sleep(150);
+            Assert.Empty(fired);
+
+            mPlc.Memory.SetBool("W1.2", !idle);
+            Assert.True(WaitFor(() => fired.Count > 0));
+            Assert.True(WaitFor(() => mPlc.Memory.GetBool("W1.2") == idle));
+            Thread.Sleep(150);
+            Assert.Equal(new[] { "W1.2" }, fired);
+
+            int toggles = 0;
+            bool last = mPlc.Memory.GetBool("W0.0");
+            Assert.True(WaitFor(() =>
+            {
+                bool v = mPlc.Memory.GetBool("W0.0");
+                if (v != last) { toggles++; last = v; }
+                return toggles >= 3;
+            }));
+
+            plc.StopIoEventLoop();
+            Assert.True(WaitFor(() => stopped == 1));
+            plc.Close();
+        }
+
+        [Fact]
+        public void DebugModeReadsGiveWhatWasWrittenWithoutPlc()
+        {
+            var plc = new HslOmronFinsPLC { IsDebugMode = true };
+            plc.Open();
+            Assert.True(plc.IsConnected);
+            plc.WriteBool("D1.1", true);
+            plc.WriteShort("D2", -7);
+            plc.WriteInt32("D3", 70000);
+            plc.WriteSingle32("D5", 1.5f);
+            plc.WriteByte("D7", 9);
+            plc.WriteString("D8", "OK");
+            Assert.True(plc.ReadBool("D1.1"));
+            Assert.False(plc.ReadBool("D1.2"));
+            Assert.Equal(-7, plc.ReadShort("D2"));
+            Assert.Equal(70000, plc.ReadInt32("D3"));
+            Assert.Equal(1.5f, plc.ReadSingle32("D5"));
+            Assert.Equal(9, plc.ReadByte("D7"));
+            Assert.Equal("OK", plc.ReadString("D8", 1));
+            plc.Close();
+            Assert.False(plc.IsConnected);
+        }
+
+        private class PlcStep : SinglePlcTcsStep
+        {
+            public override Type StepProductType => typeof(Product);
+            public override string ComponentName => "PLC工位";
+        }
+
+        [Fact]
+        public void StepRunsPlcAndItsDebugControlsActOnIt()
+        {
+            var step = new PlcStep();
+            var fired = new List<string>();
+            var msgs = new List<string>();
+            step.NewMsgArrived = (o, e) => { lock (msgs) msgs.Add(e.Message); };
+            step.InitPlc(new HslOmronFinsPLC(), ProcessStrategy.Continous, "127.0.0.1", (short)mPlc.FinsPort, "W0.0", 100,
+                (a, r) => { lock (fired) fired.Add(a); });
+            step.IoEvent.AddAddress("W3.0", "到位");
+            step.IoEvent.AddOutput("W4.0", "夹紧");
+            step.PLC.RefreshTimeDurationMs = 20;
+
+            step.StartWorking();
+            Assert.True(step.PLC.IsConnected);
+            mPlc.Memory.SetBool("W3.0", true);
+            Assert.True(WaitFor(() => fired.Contains("W3.0")));
+
+            var buttons = step.GuiDebugControls.Concat(step.GuiControls).OfType<Button>().ToList();
+            Button Btn(string text) => buttons.First(b => b.Text == text);
+            step.GuiDebugControls.OfType<TextBox>().First().Text = "W4.0";
+            Btn("写True").PerformClick();
+            Assert.True(mPlc.Memory.GetBool("W4.0"));
+            Btn("读PLC").PerformClick();
+            Assert.Contains("W4.0=True", msgs);
+            Btn("写False").PerformClick();
+            Assert.False(mPlc.Memory.GetBool("W4.0"));
+            mPlc.Memory.SetBool("W4.0", true);
+            Btn("初始化输出").PerformClick();
+            Assert.False(mPlc.Memory.GetBool("W4.0"));
+
+            using (var form = new FormPlcDebug { PLC = step.PLC })
+            {
+                form.Show();
+                var grid = form.Controls.OfType<DataGridView>().Single();
+                var rows = grid.Rows.Cast<DataGridViewRow>().ToDictionary(r => (string)r.Cells[0].Value);
+                Assert.Equal("到位", rows["W3.0"].Cells[1].Value);
+                Assert.Equal(false, rows["W4.0"].Cells[3].Value);
+                int outRow = rows["W4.0"].Index;
+                mPlc.Memory.SetBool("W4.0", true);
+                form.Controls.OfType<Button>().Single().PerformClick();
+                Assert.Equal(true, grid.Rows[outRow].Cells[3].Value);
+                typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, outRow) });
+                Assert.False(mPlc.Memory.GetBool("W4.0"));
+                form.Close();
+            }
+
+            var conn = Btn("连接PLC");
+            conn.PerformClick();
+            Assert.Equal("断开PLC", conn.Text);
+            conn.PerformClick();
+            Assert.Equal("连接PLC", conn.Text);
+            Assert.False(step.PLC.IsConnected);
+            conn.PerformClick();
+            Assert.True(step.PLC.IsConnected);
+
+            step.StopWorking();
+            Assert.False(step.PLC.IsConnected);
+        }
+    }
+}
