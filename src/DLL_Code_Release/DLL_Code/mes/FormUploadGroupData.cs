@@ -37,7 +37,7 @@ namespace DataCollection
         {
             var key = mCompName+"_code";
             listChildrenCodes.Items.Clear();
-            var result = mMes.getCompInfo(mCompName, key, "parent_group_id=0",false, "id", 1, -1);
+            var result = mMes.getCompInfo(mCompName, key, "parent_group_id=0",false, "id", 0, -1);
             foreach(JObject data in result.Value<JArray>("data"))
             {
                 listChildrenCodes.Items.Add(data.Value<string>(key));
