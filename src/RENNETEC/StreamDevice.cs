@@ -41,7 +41,7 @@ public abstract class StreamDevice
         mProcessor.Add(msg);
         if (mDataReceviedHandler != null)
         {
-            if (mProcessor.HasFoundCompleteData())
+            while (mProcessor.HasFoundCompleteData())
             {
                 DataReceviedEventArgs e = new DataReceviedEventArgs(mProcessor.BytesToRead());
                 mProcessor.Read(e.Data);

@@ -31,6 +31,7 @@ namespace DataCollection
                 mSocket.Close();
                 throw new Exception("无法建立Tcp连接: " + mServerIp + ":" + mServerPort);
             }
+            mSocket.EndConnect(asyncResult);
 
             mSocket.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, mSocket);
         }

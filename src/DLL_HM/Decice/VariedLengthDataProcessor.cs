@@ -87,6 +87,7 @@ namespace DataCollection
 
             mData.CopyTo(mPacketSizeBytesCount, buffer, 0, mPackSize);
             mData.RemoveRange(0, mPacketSizeBytesCount + mPackSize);
+            mPackSize = -1; Add(new byte[0]);
         }
 
         #endregion
