@@ -116,7 +116,7 @@ namespace DataCollection
             {
                 if (cc.isHoriFixed)
                 {
-                    int size = cc.control.Width / cc.colSpan;
+                    int size = cc.control.Width / cc.colSpan + horiSpacing;
                     for (int i = 0; i < cc.colSpan; i++)
                     {
                         if (colWidths[cc.col + i] < size)
@@ -124,13 +124,11 @@ namespace DataCollection
                             colWidths[cc.col + i] = size;
                         }
                     }
-
-                    colWidths[cc.col + cc.colSpan - 1] += horiSpacing;
                 }
 
                 if (cc.isVertFixed)
                 {
-                    int size = cc.control.Height / cc.rowSpan;
+                    int size = cc.control.Height / cc.rowSpan + vertSpacing;
                     for (int i = 0; i < cc.rowSpan; i++)
                     {
                         if (rowHeights[cc.row + i] < size)
@@ -138,8 +136,6 @@ namespace DataCollection
                             rowHeights[cc.row + i] = size;
                         }
                     }
-
-                    rowHeights[cc.row + cc.rowSpan - 1] += vertSpacing;
                 }
             }
 

@@ -65,6 +65,7 @@ namespace DataCollection
                     var txtResult = new TextBox();
                     AddControl(txtResult, rowIndex, columnIndex++, 1, 1, false, true);
 
+                    if (onLine < columnIndex) onLine = columnIndex;
                     if (columnIndex >= 6)
                     {
                         columnIndex = 0;
