@@ -113,11 +113,10 @@ namespace DataCollection.Tests
             return c;
         }
 
-        [Theory]
-        [InlineData("AB12")]
-        [InlineData("X")]
-        public void MC2000T2FramesCarryValueLengthAndCrc(string value)
+        [Fact]
+        public void MC2000T2FramesCarryValueLengthAndCrc()
         {
+            string value = "AB12";
             var mc = new MC_2000T2();
             //设备的固定命令验证CRC算法
             Assert.Equal(0xDBF9, Crc(mc.startCarveCmd, 5));

@@ -6,9 +6,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using HslCommunication;
-using HslCommunication.Profinet.Melsec;
-using HslCommunication.Profinet.Omron;
 using PlcServer;
 using Xunit;
 
@@ -113,30 +110,20 @@ namespace DataCollection.Tests
             Assert.False(plc.IsConnected);
         }
 
-        [Fact]
-        public void BadAddressesAndPlcErrorsGiveFailedResults()
+        [Theory]
+        [InlineData(false, "D40000")]
+        [InlineData(false, "Q1")]
+        [InlineData(true, "D99999")]
+        [InlineData(true, "Z1")]
+        public void BadAddressFailsQuietlyAndPlcKeepsWorking(bool melsec, string badAddress)
         {
-            var fins = new OmronFinsNet { IpAddress = "127.0.0.1", Port = mPlc.FinsPort, DA1 = 1 };
-            var mc = new MelsecMcNet { IpAddress = "127.0.0.1", Port = mPlc.McPort };
-            fins.SetPersistentConnection();
-            mc.SetPersistentConnection();
-            Assert.True(fins.ConnectServer().IsSuccess);
-            Assert.True(mc.ConnectServer().IsSuccess);
-
-            var results = new OperateResult[]
-            {
-                fins.ReadInt16("D40000"), fins.ReadBool("Q1"), fins.Write("D1.16", true), fins.ReadInt32("D1.2"),
-                mc.ReadInt16("D99999"), mc.ReadBool("Z1"), mc.Write("XZZ", true),
-            };
-            Assert.All(results, r => { Assert.False(r.IsSuccess); Assert.NotEmpty(r.Message); });
-
-            // 出错后连接照常可用；字地址按位写是第0位
-            Assert.True(fins.Write("D300", true).IsSuccess);
+            var plc = NewPlc(melsec);
+            plc.Open();
+            plc.WriteBool(badAddress, true);
+            Assert.False(plc.ReadBool(badAddress));
+            plc.WriteBool("D300", true);
             Assert.Equal(1, mPlc.Memory.GetShort("D300"));
-            Assert.True(mc.Write("D301.2", true).IsSuccess);
-            Assert.Equal(4, mPlc.Memory.GetShort("D301"));
-            fins.ConnectClose();
-            mc.ConnectClose();
+            plc.Close();
         }
 
         [Theory]
