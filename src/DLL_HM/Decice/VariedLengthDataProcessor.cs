@@ -87,7 +87,8 @@ namespace DataCollection
 
             mData.CopyTo(mPacketSizeBytesCount, buffer, 0, mPackSize);
             mData.RemoveRange(0, mPacketSizeBytesCount + mPackSize);
-            mPackSize = -1; Add(new byte[0]);
+            mPackSize = -1;
+            Add(new byte[0]);
         }
 
         #endregion
