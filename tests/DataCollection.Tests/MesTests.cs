@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Xunit;
+using static DataCollection.Tests.TestSupport;
 
 namespace DataCollection.Tests
 {
@@ -37,15 +38,6 @@ namespace DataCollection.Tests
         public void Dispose()
         {
             mServer.Stop();
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         private static JObject Upload(MES_Api mes, string code, float current)

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using PlcServer;
 using Xunit;
+using static DataCollection.Tests.TestSupport;
 
 namespace DataCollection.Tests
 {
@@ -38,17 +39,6 @@ namespace DataCollection.Tests
                 {
                 }
             }
-        }
-
-        private static bool WaitFor(Func<bool> cond, int ms = 3000)
-        {
-            var until = DateTime.Now.AddMilliseconds(ms);
-            while (!cond())
-            {
-                if (DateTime.Now > until) return false;
-                Thread.Sleep(10);
-            }
-            return true;
         }
 
         private PLCDevice NewPlc(bool melsec)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using RENNETEC;
 using SerialDevices;
 using Xunit;
+using static DataCollection.Tests.TestSupport;
 
 namespace DataCollection.Tests
 {
@@ -19,17 +20,6 @@ namespace DataCollection.Tests
         {
             public override Type StepProductType => typeof(Product);
             public override string ComponentName => "OCV工位";
-        }
-
-        private static bool WaitFor(Func<bool> cond, int ms = 3000)
-        {
-            var until = DateTime.Now.AddMilliseconds(ms);
-            while (!cond())
-            {
-                if (DateTime.Now > until) return false;
-                Thread.Sleep(10);
-            }
-            return true;
         }
 
         [Fact]

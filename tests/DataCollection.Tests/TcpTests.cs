@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using RENNETEC;
 using TcpDevices;
 using Xunit;
+using static DataCollection.Tests.TestSupport;
 
 namespace DataCollection.Tests
 {
@@ -29,26 +30,6 @@ namespace DataCollection.Tests
             }
             public override Type StepProductType => typeof(Product);
             public override string ComponentName => "扫码工位";
-        }
-
-        private static bool WaitFor(Func<bool> cond, int ms = 3000)
-        {
-            var until = DateTime.Now.AddMilliseconds(ms);
-            while (!cond())
-            {
-                if (DateTime.Now > until) return false;
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         private static string Ascii(byte[] data) => Encoding.ASCII.GetString(data);
