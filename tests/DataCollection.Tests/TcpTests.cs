@@ -79,6 +79,65 @@ namespace DataCollection.Tests
             scanner.Open();
             Assert.False(scanner.IsWorking);
             Assert.Single(step.Errors);
+
+            //读码器不回复：按调用时给的超时等待，而不是Timeout属性
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            scanner.Port = ((IPEndPoint)silent.LocalEndpoint).Port;
+            scanner.Open();
+            Assert.Equal("", await scanner.GetScannerCode(200));
+            Assert.Equal(200, scanner.tUsedTime);
+            Assert.Equal("", await scanner.GetScannerCodeWithoutLOFF(300));
+            Assert.Equal(300, scanner.tUsedTime);
+            scanner.Close();
+            silent.Stop();
+        }
+
+        [Fact]
+        public void TcpClientStopsReceivingWhenServerClosesOrResets()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            foreach (bool reset in new[] { false, true })
+            {
+                var lines = new List<string>();
+                var cam = new TcpClientVision { Ip = "127.0.0.1", Port = ((IPEndPoint)server.LocalEndpoint).Port };
+                cam.DataReceived = (d, e) => { lock (lines) lines.Add(Ascii(e.Data)); };
+                cam.Open();
+                var peer = server.AcceptSocket();
+                peer.Send(Encoding.ASCII.GetBytes("OK\n"));
+                Assert.True(WaitFor(() => lines.Count == 1));
+                if (reset)
+                    peer.LingerState = new LingerOption(true, 0); //关闭时发RST
+                peer.Close();
+                //对方正常关闭后不再反复接收0字节而空转
+                var cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+                Thread.Sleep(500);
+                Assert.True((System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds < 250);
+                cam.Close();
+            }
+            server.Stop();
+        }
+
+        [Fact]
+        public void TcpServerTakesTheNextClientAfterOneLeaves()
+        {
+            var received = new List<string>();
+            var server = new TcpServer { ListenPort = FreePort(), DataProcessor = new TerminatorSymbolDataProcessor { Pattern = Encoding.ASCII.GetBytes("\n") } };
+            server.DataRecevied = (d, e) => { lock (received) received.Add(Ascii(e.Data)); };
+            server.Open();
+            foreach (var text in new[] { "A", "B", "C" })
+            {
+                var client = new System.Net.Sockets.TcpClient("127.0.0.1", server.ListenPort);
+                client.GetStream().Write(Encoding.ASCII.GetBytes(text + "\n"), 0, 2);
+                Assert.True(WaitFor(() => received.Contains(text)));
+                server.Write(Encoding.ASCII.GetBytes(text.ToLower()));
+                Assert.Equal(text.ToLower()[0], client.GetStream().ReadByte());
+                if (text == "B")
+                    client.Client.LingerState = new LingerOption(true, 0); //断开时发RST
+                client.Close();
+            }
+            server.Close();
         }
 
         [Fact]
@@ -210,6 +269,8 @@ namespace DataCollection.Tests
         public void VariedLengthDataProcessorReadsSizePrefixedPackets(bool ascii, int prefix)
         {
             var p = new VariedLengthDataProcessor { IsAscii = ascii, PacketSizeBytesCount = prefix };
+            p.Add(Encoding.ASCII.GetBytes("99"));
+            p.Clear(); //丢弃半包：包长字节数的设置不变
             string big = new string('x', prefix == 1 ? 200 : 300);
             var stream = new List<byte>();
             foreach (var s in new[] { big, "hi" })

@@ -43,15 +43,25 @@ namespace DataCollection
                 var client = ar.AsyncState as Socket;
                 if (client != null)
                 {
-                    int buflen = client.EndReceive(ar);
+                    int buflen = 0;
+                    try
+                    {
+                        buflen = client.EndReceive(ar);
+                    }
+                    catch (Exception)
+                    {
+                        // 连接被重置或已关闭
+                    }
+
+                    //收到0字节：对方已关闭连接，不再接收
                     if (buflen > 0)
                     {
                         var data = new byte[buflen];
                         Array.Copy(mBuffer, 0, data, 0, buflen);
                         AddReadData(data);
-                    }
 
-                    client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+                        client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+                    }
                 }
             }
         }

@@ -51,16 +51,39 @@ namespace DataCollection
             var client = ar.AsyncState as Socket;
             if (client != null)
             {
-                var totalAdd = (IPEndPoint) client.RemoteEndPoint;
-                int buflen = client.EndReceive(ar);
+                int buflen = 0;
+                try
+                {
+                    var totalAdd = (IPEndPoint) client.RemoteEndPoint;
+                    buflen = client.EndReceive(ar);
+                }
+                catch (Exception)
+                {
+                    // 连接被重置或已关闭
+                }
+
                 if (buflen > 0)
                 {
                     var data = new byte[buflen];
                     Array.Copy(mBuffer, 0, data, 0, buflen);
                     AddReadData(data);
-                }
 
-                client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+                    client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
+                }
+                else if (mConn == client)
+                {
+                    //客户端已断开：关闭它，等待下一个客户端
+                    mConn = null;
+                    client.Close();
+                    try
+                    {
+                        mSocket.BeginAccept(ClientAccepted, mSocket);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // 服务器已关闭
+                    }
+                }
             }
         }
 

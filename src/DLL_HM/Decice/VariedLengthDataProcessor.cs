@@ -68,7 +68,6 @@ namespace DataCollection
         public void Clear()
         {
             mPackSize = -1;
-            mPacketSizeBytesCount = -1;
             mData.Clear();
         }
 

@@ -60,7 +60,7 @@ namespace DataCollection
         }
 
 
-        void WaitForCode()
+        void WaitForCode(int timeout)
         {
             tUsedTime = 0;
             while (mWaitForCode && tUsedTime < timeout)
@@ -85,11 +85,11 @@ namespace DataCollection
             mWaitForCode = true;
             mCode = "";
             mConn.Write(System.Text.Encoding.Default.GetBytes("LON\r\n"));
-            await Task.Run(new Action(WaitForCode));
+            await Task.Run(() => WaitForCode(timeout));
             return mCode;
         }
 
-        void WaitForCodeWithoutLOFF()
+        void WaitForCodeWithoutLOFF(int timeout)
         {
             tUsedTime = 0;
             while (mWaitForCode && tUsedTime < timeout)
@@ -114,7 +114,7 @@ namespace DataCollection
             mWaitForCode = true;
             mCode = "";
             mConn.Write(System.Text.Encoding.Default.GetBytes("LON\r\n"));
-            await Task.Run(new Action(WaitForCodeWithoutLOFF));
+            await Task.Run(() => WaitForCodeWithoutLOFF(timeout));
             return mCode;
         }
         public override void Open()
