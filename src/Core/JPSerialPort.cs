@@ -90,7 +90,9 @@ namespace RENNETEC
         public byte[] Read(int readLen)
         {
             byte[] resultBuf = new byte[readLen];
-            mSerialPort.Read(resultBuf, 0, readLen);
+            //应答可能分几次到达：读满readLen个字节，超时抛出TimeoutException
+            for (int count = 0; count < readLen; )
+                count += mSerialPort.Read(resultBuf, count, readLen - count);
             return resultBuf;
         }
 

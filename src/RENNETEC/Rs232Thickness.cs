@@ -55,7 +55,7 @@ public class Rs232Thickness : Device
             ZenmeTra.Instance.WriteInfo("厚度检测错误:数据为空 ");
             return false;
         }
-        result.Replace(" ", "");//神奇的空格
+        result = result.Replace(" ", "");//神奇的空格
         mThickness = result;
 
         return true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -178,6 +179,54 @@ namespace DataCollection.Tests
                 Assert.Equal("M1\r", Encoding.ASCII.GetString(line.Read(1000)));
                 gauge.Close();
                 Assert.Equal("断开连接", gauge.Status);
+                Assert.Equal(0f, await gauge.FetchResult()); //未打开时得到提示文字而非数值
+            }
+        }
+
+        //作为设备：等收到命令后把应答分两段发出，如同串口上分几次到达
+        private static void AnswerInPieces(PtyLine line, string command, byte[] reply)
+        {
+            string got = "";
+            while (!got.Contains(command))
+            {
+                byte[] data = line.Read(2000);
+                Assert.NotEmpty(data);
+                got += Encoding.ASCII.GetString(data);
+            }
+            line.Write(reply.Take(5).ToArray());
+            Thread.Sleep(100);
+            line.Write(reply.Skip(5).ToArray());
+        }
+
+        [Fact]
+        public void RepliesArrivingInPiecesAreReadWhole()
+        {
+            using (var line = new PtyLine())
+            {
+                var port = new JPSerialPort(line.PortName, 9600, 1000);
+                port.Open();
+                var device = Task.Run(() => AnswerInPieces(line, "R", Encoding.ASCII.GetBytes("ABCDEF")));
+                port.Send("R\r\n");
+                Assert.Equal("ABCDEF", Encoding.ASCII.GetString(port.Read(6)));
+                device.Wait();
+                port.Close();
+
+                var thickness = new Rs232Thickness { ComPort = line.PortName };
+                thickness.Open();
+                device = Task.Run(() => AnswerInPieces(line, "M0", Encoding.ASCII.GetBytes("+ 1.234 \r\n")));
+                Assert.True(thickness.FetchResult(500));
+                Assert.Equal("+1.234", thickness.Thickness); //去掉空格
+                device.Wait();
+                thickness.Close();
+
+                var uw = new UwWeldDevice { ComPort = line.PortName };
+                uw.Open();
+                var frame = Encoding.ASCII.GetBytes("\u000201RFNI0002.75".PadRight(73, '0'));
+                device = Task.Run(() => AnswerInPieces(line, "RFNI", frame));
+                Assert.True(uw.FetchResult(1000));
+                Assert.Equal("02.75", uw.Power);
+                device.Wait();
+                uw.Close();
             }
         }
 
@@ -193,6 +242,9 @@ namespace DataCollection.Tests
 
                 var uw = new UwWeldDevice { ComPort = line.PortName };
                 uw.Open();
+                var control = Task.Run(() => uw.GetControl());
+                Assert.True(control.Wait(5000)); //不回复时不会一直等待
+                Assert.False(control.Result);
                 Assert.False(uw.FetchResult(200));
                 uw.Close();
 

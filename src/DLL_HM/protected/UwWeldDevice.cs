@@ -15,6 +15,7 @@ namespace DataCollection
         {
             mSerialPort.BaudRate = 19200;
             mSerialPort.Parity = Parity.Even;
+            mSerialPort.ReadTimeout = 1000; //设备不回复时GetControl不会一直等待
 
             Status = "未连接";
         }
@@ -44,7 +45,10 @@ namespace DataCollection
                 ZenmeTra.Instance.WriteInfo("激光焊接设备 => 03 , timeout=" + timeout);
                 var buffer = new byte[73];
 
-                int readLen = mSerialPort.Read(buffer, 0, buffer.Length);
+                //应答可能分几次到达：读满73个字节，超时抛出异常
+                int readLen = 0;
+                while (readLen < buffer.Length)
+                    readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
                 string replyStr = System.Text.Encoding.Default.GetString(buffer);
 
                 ZenmeTra.Instance.WriteInfo("RFNI => " + System.Text.Encoding.Default.GetString(WELD_POWER_CMD));
@@ -73,7 +77,8 @@ namespace DataCollection
                 //获取控制权
                 mSerialPort.Write(RRPC_CMD, 0, RRPC_CMD.Length);
                 var buffer = new byte[3];
-                mSerialPort.Read(buffer, 0, buffer.Length);
+                for (int readLen = 0; readLen < buffer.Length; )
+                    readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
                 ZenmeTra.Instance.WriteInfo("RRPC => " + System.Text.Encoding.Default.GetString(RRPC_CMD));
                 ZenmeTra.Instance.WriteInfo("RRPC <= " + System.Text.Encoding.Default.GetString(buffer));
 

@@ -93,7 +93,10 @@ namespace DataCollection
                 float bRound = 1F;
                 if (s[0] == '-')
                     bRound = -1F;
-                return Convert.ToSingle(s.Substring(1)) * bRound;
+                //设备未打开或通讯出错时得到的是提示文字，不是数值
+                float value;
+                if (float.TryParse(s.Substring(1), out value))
+                    return value * bRound;
             }
             return 0;
         }
