@@ -105,12 +105,13 @@ namespace DataCollection.Tests
         [InlineData(false, "Q1")]
         [InlineData(true, "D99999")]
         [InlineData(true, "Z1")]
-        public void BadAddressFailsQuietlyAndPlcKeepsWorking(bool melsec, string badAddress)
+        public void BadAddressFailsAndPlcKeepsWorking(bool melsec, string badAddress)
         {
             var plc = NewPlc(melsec);
             plc.Open();
-            plc.WriteBool(badAddress, true);
-            Assert.False(plc.ReadBool(badAddress));
+            foreach (Action access in new Action[] { () => plc.WriteBool(badAddress, true), () => plc.ReadBool(badAddress),
+                () => plc.WriteInt32(badAddress, 1), () => plc.ReadInt32(badAddress) })
+                Assert.StartsWith("PLC读写失败 " + badAddress + ": ", Assert.ThrowsAny<Exception>(access).Message);
             plc.WriteBool("D300", true);
             Assert.Equal(1, mPlc.Memory.GetShort("D300"));
             plc.Close();
@@ -166,6 +167,28 @@ namespace DataCollection.Tests
             plc.StopIoEventLoop();
             Assert.True(WaitFor(() => stopped == 1));
             plc.Close();
+        }
+
+        [Fact]
+        public void FailedReadStopsTheIoLoopAndFailedHeartbeatIsReported()
+        {
+            var step = new PlcStep();
+            var fired = new List<string>();
+            var msgs = new List<string>();
+            step.NewMsgArrived = (o, e) => { lock (msgs) msgs.Add(e.Message); };
+            step.InitPlc(new HslOmronFinsPLC(), ProcessStrategy.Continous, "127.0.0.1", (short)mPlc.FinsPort, "Q1", 20,
+                (a, r) => { lock (fired) fired.Add(a); });
+            step.IoEvent.TriggerType = IoTriggerType.TriggerByFalse;
+            step.IoEvent.AddAddress("D40000.0", "到位");
+            step.PLC.RefreshTimeDurationMs = 20;
+
+            step.StartWorking();
+            Assert.True(WaitFor(() => msgs.Any(m => m.StartsWith("PLC执行过程中遇到错误: PLC读写失败 D40000.0: "))));
+            Assert.True(WaitFor(() => msgs.Any(m => m.StartsWith("PLC心跳写入失败: PLC读写失败 Q1: "))));
+            Thread.Sleep(200);
+            Assert.Empty(fired); //读取失败不当作输入变化
+            Assert.Single(msgs, m => m.StartsWith("PLC心跳写入失败")); //心跳停止，不反复报告
+            step.StopWorking();
         }
 
         [Fact]

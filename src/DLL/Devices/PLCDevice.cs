@@ -78,9 +78,24 @@ namespace DataCollection
 
         void HeartBeatTimeoutHandler(object state)
         {
-            WriteBool(HeartBeatPlcAddress, mHeartBeatPrevValue);
+            try
+            {
+                WriteBool(HeartBeatPlcAddress, mHeartBeatPrevValue);
 
-            mHeartBeatPrevValue = mHeartBeatPrevValue == true ? false : true;
+                mHeartBeatPrevValue = mHeartBeatPrevValue == true ? false : true;
+            }
+            catch (Exception exp)
+            {
+                //心跳写入失败：停止心跳并报告，StartIoEventLoop时重新开始
+                mHeartBeatTimer.Change(Timeout.Infinite, 1000);
+                this.Status = "心跳写入失败";
+
+                if (WorkingStep != null)
+                {
+                    WorkingStep.EmitErrorMsg("PLC心跳写入失败: " + exp.Message);
+                    WorkingStep.EmitDeviceStatusChanged(this);
+                }
+            }
         }
 
         protected abstract bool _ReadBool(string address);
@@ -99,6 +114,21 @@ namespace DataCollection
 
         public abstract void _Close();
         public abstract void _Open();
+
+        /// <summary>
+        /// PLC读写失败时抛出异常，成功时返回读到的内容
+        /// </summary>
+        protected static T CheckResult<T>(string address, OperateResult<T> result)
+        {
+            CheckResult(address, (OperateResult)result);
+            return result.Content;
+        }
+
+        protected static void CheckResult(string address, OperateResult result)
+        {
+            if (result.IsSuccess == false)
+                throw new Exception("PLC读写失败 " + address + ": " + result.Message);
+        }
 
         public void InitOutput()
         {
@@ -437,91 +467,75 @@ namespace DataCollection
         protected override bool _ReadBool(string address)
         {
             
-            return omronFinsNet.ReadBool(address).Content;
+            return CheckResult(address, omronFinsNet.ReadBool(address));
         }
 
         protected override short _ReadShort(string address)
         {
-            return omronFinsNet.ReadInt16(address).Content;
+            return CheckResult(address, omronFinsNet.ReadInt16(address));
         }
 
         protected override int _ReadInt32(string address)
         {
-            return omronFinsNet.ReadInt32(address).Content;
+            return CheckResult(address, omronFinsNet.ReadInt32(address));
         }
 
         protected override float _ReadSingle32(string address)
         {
-            return omronFinsNet.ReadFloat(address).Content;
+            return CheckResult(address, omronFinsNet.ReadFloat(address));
            
         }
 
         protected override byte _ReadByte(string address)
         {
-            var arr = omronFinsNet.Read(address, 1).Content;
+            var arr = CheckResult(address, omronFinsNet.Read(address, 1));
 
             return arr[1];
         }
 
         protected override string _ReadString(string address, ushort length)
         {
-            return omronFinsNet.ReadString(address, length).Content;
+            return CheckResult(address, omronFinsNet.ReadString(address, length));
         }
 
         protected override void _WriteBool(string address, bool b)
         {
             OperateResult result = omronFinsNet.Write(address, b);
 
-            if (result.IsSuccess == false)
-            {
-                var msg = result.Message;
-                ;
-            }
+            CheckResult(address, result);
         }
 
         protected override void _WriteShort(string address, short v)
         {
             OperateResult result = omronFinsNet.Write(address, v);
-            if (result.IsSuccess == false)
-            {
-                var msg = result.Message;
-                ;
-            }
+            CheckResult(address, result);
         }
 
         protected override void _WriteInt32(string address, int v)
         {
-            omronFinsNet.Write(address, v);
+            CheckResult(address, omronFinsNet.Write(address, v));
         }
 
         protected override void _WriteSingle32(string address, float f)
         {
-            omronFinsNet.Write(address, f);
+            CheckResult(address, omronFinsNet.Write(address, f));
         }
 
         protected override void _WriteByte(string address, byte b)
         {
             OperateResult result = omronFinsNet.Write(address, (short)b);
-            if (result.IsSuccess == false)
-            {
-                var msg = result.Message;
-                ;
-            }
+            CheckResult(address, result);
         }
 
         protected void _WriteBytes(string address, byte[] buf)
         {
             OperateResult result = omronFinsNet.Write(address, buf);
-            if (result.IsSuccess == false)
-            {
-                var msg = result.Message;
-                ;
-            }
+            CheckResult(address, result);
         }
 
         protected override void _WriteString(string address, string content)
         {
-            omronFinsNet.Write(address, content);
+            CheckResult(address, omronFinsNet.Write(address, content));
         }
     }
 }

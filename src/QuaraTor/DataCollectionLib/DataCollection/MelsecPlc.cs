@@ -28,51 +28,51 @@ namespace DataCollection
         }
         protected override bool _ReadBool(string address)
         {
-            return plc.ReadBool(address).Content;
+            return CheckResult(address, plc.ReadBool(address));
         }
         protected override byte _ReadByte(string address)
         {
-            return plc.Read(address, 1).Content[0];
+            return CheckResult(address, plc.Read(address, 1))[0];
         }
         protected override int _ReadInt32(string address)
         {
-            return plc.ReadInt32(address).Content;
+            return CheckResult(address, plc.ReadInt32(address));
         }
         protected override short _ReadShort(string address)
         {
-            return plc.ReadInt16(address).Content;
+            return CheckResult(address, plc.ReadInt16(address));
         }
         protected override float _ReadSingle32(string address)
         {
-            return plc.ReadFloat(address).Content;
+            return CheckResult(address, plc.ReadFloat(address));
         }
         protected override string _ReadString(string address, ushort length)
         {
-            return plc.ReadString(address, length).Content;
+            return CheckResult(address, plc.ReadString(address, length));
         }
         protected override void _WriteBool(string address, bool b)
         {
-            plc.Write(address, b);
+            CheckResult(address, plc.Write(address, b));
         }
         protected override void _WriteByte(string address, byte b)
         {
-            plc.Write(address, (short)b);
+            CheckResult(address, plc.Write(address, (short)b));
         }
         protected override void _WriteInt32(string address, int b)
         {
-            plc.Write(address, b);
+            CheckResult(address, plc.Write(address, b));
         }
         protected override void _WriteShort(string address, short v)
         {
-            plc.Write(address, v);
+            CheckResult(address, plc.Write(address, v));
         }
         protected override void _WriteSingle32(string address, float f)
         {
-            plc.Write(address, f);
+            CheckResult(address, plc.Write(address, f));
         }
         protected override void _WriteString(string address, string content)
         {
-            plc.Write(address, content);
+            CheckResult(address, plc.Write(address, content));
         }
     }
 }
