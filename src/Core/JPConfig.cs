@@ -8,7 +8,7 @@ namespace RENNETEC
 
 	public class JPConfig
 	{
-		public static String fileName = Path.GetFileName(Application.ExecutablePath);
+		public static String fileName = Application.ExecutablePath;
 
 		public static bool AddSetting(String key, String value)
 		{

@@ -36,7 +36,19 @@ namespace DataCollection.Tests
         [Fact]
         public void JPConfigSettingsAreSavedInTheExeConfiguration()
         {
-            //JPConfig按文件名相对工作目录打开配置，这里指向临时目录中程序的副本
+            //默认打开程序所在目录的配置，与工作目录无关
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try
+            {
+                Assert.Equal("", JPConfig.GetSetting("line"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+
+            //这里指向临时目录中程序的副本
             string dir = Path.Combine(Path.GetTempPath(), "jpconfig_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string exe = Path.Combine(dir, "station.exe"), old = JPConfig.fileName;
