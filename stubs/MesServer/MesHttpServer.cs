@@ -1,4 +1,4 @@
-// Stands in for the MES server that MES_Api (src/project/RENNETEC/MES_Api.cs) posts JSON to:
+// Stands in for the MES server that MES_Api (src/MES_Api.cs) posts JSON to:
 // an HttpListener on loopback that answers each endpoint name MES_Api calls, keeping its rows in memory.
 // Every reply is {"code": 0 (success) or 1 (failure), "msg": ..., "data": ...}.
 using Newtonsoft.Json;

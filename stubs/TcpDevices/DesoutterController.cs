@@ -1,5 +1,5 @@
 // Stands in for the Desoutter tightening controller that TightenGun_DESOUTTEN
-// (src/RENNETEC/DB/DesonttenTighteningDB.cs) talks to over JPTcpClient (src/RENNETEC.cs), in Open Protocol
+// (src/RENNETEC/TightenGun_DESOUTTEN.cs) talks to over JPTcpClient (src/RENNETEC/RENNETEC.cs), in Open Protocol
 // ASCII frames: 4-digit length (bytes before the NUL), 4-digit MID, header to 20 bytes, data, NUL.
 // 0001 -> 0002 (cell, channel, name); 0060/0038/0130 -> 0005 of that MID; 0030 -> 0031 job list (rev 1);
 // 9999 -> 9999; 0062 is counted; other MIDs -> 0004 (error 99). Tighten() sends a 0061 result frame

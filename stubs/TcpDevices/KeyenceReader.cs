@@ -1,5 +1,5 @@
 // Stands in for the Keyence barcode reader that KeyenceScanner
-// (src/QuaraTor/DataCollectionLib/DataCollection/KeyenceScanner.cs) talks to over TCP:
+// (src/KeyenceScanner.cs) talks to over TCP:
 // on "LON\r\n" it sends the next code of its list then "\r", or "ER,LON,00\r" when none is left;
 // "LOFF\r\n" ends the read. It keeps every command it is sent.
 using System;

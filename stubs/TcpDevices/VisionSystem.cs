@@ -1,4 +1,4 @@
-// Stands in for the vision system that TcpClientVision (src/DLL_HM/Decice/TcpClientVision.cs) connects to:
+// Stands in for the vision system that TcpClientVision (src/TcpClientVision.cs) connects to:
 // to each client that connects it sends the result lines given to it, each ended by "\n",
 // and it keeps everything the client writes to it.
 using System.Net.Sockets;

@@ -1,5 +1,0 @@
-using HslCommunication.Profinet.Omron;
-using HslCommunication;
-namespace DataCollection
-{
-}
