@@ -44,7 +44,7 @@ namespace DataCollection
             catch (Exception exp)
             {
                 Status = "连接失败 ";
-                ZenmeTra.Instance.WriteInfo("手握扫码抢连接失败: " + exp.Message);
+                JPLog.Instance.WriteInfo("手握扫码抢连接失败: " + exp.Message);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace DataCollection
         private void DataRecevied(StreamDevice obj, DataReceviedEventArgs args)
         {
             string rvData = System.Text.Encoding.Default.GetString(args.Data);
-            RENNETEC.ZenmeTra.Instance.WriteInfo("DataRecevied => " + rvData);
+            RENNETEC.JPLog.Instance.WriteInfo("DataRecevied => " + rvData);
             string[] ars = rvData.Split(new char[] { ',' });
             if (ars.Length > 1)
             {

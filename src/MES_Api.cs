@@ -33,7 +33,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -70,7 +70,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -83,7 +83,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -110,7 +110,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -136,7 +136,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -163,7 +163,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -187,7 +187,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -211,7 +211,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -258,7 +258,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -275,7 +275,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -298,7 +298,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -318,7 +318,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -335,7 +335,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -371,7 +371,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }
@@ -390,7 +390,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("MES_API: " + exception.Message);
+                JPLog.Instance.WriteInfo("MES_API: " + exception.Message);
             }
             return SERVER_ERROR_MESSAGE;
         }

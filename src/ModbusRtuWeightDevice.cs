@@ -41,7 +41,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("数据检测错误: " + exception.Message);
+                JPLog.Instance.WriteInfo("数据检测错误: " + exception.Message);
             }
             return 0;
         }
@@ -60,11 +60,11 @@ namespace DataCollection
                     NetWeight = (operateResult3.Content << 16) | (operateResult4.Content & 0xFFFF);
                     return true;
                 }
-                ZenmeTra.Instance.WriteInfo("重量数据检测错误: " + operateResult3.Message + "," + operateResult4.Message);
+                JPLog.Instance.WriteInfo("重量数据检测错误: " + operateResult3.Message + "," + operateResult4.Message);
             }
             else
             {
-                ZenmeTra.Instance.WriteInfo("重量数据检测错误: " + operateResult.Message + "," + operateResult2.Message);
+                JPLog.Instance.WriteInfo("重量数据检测错误: " + operateResult.Message + "," + operateResult2.Message);
             }
             return false;
         }
@@ -78,7 +78,7 @@ namespace DataCollection
             }
             catch (Exception exception)
             {
-                ZenmeTra.Instance.WriteInfo("称重仪-连接失败：" + exception.Message);
+                JPLog.Instance.WriteInfo("称重仪-连接失败：" + exception.Message);
                 Status = "连接失败";
             }
         }

@@ -48,7 +48,7 @@ namespace DataCollection
             }
             catch (Exception ex)
             {
-                ZenmeTra.Instance.WriteInfo("OCV错误: " + ex.Message);
+                JPLog.Instance.WriteInfo("OCV错误: " + ex.Message);
                 return 0;
             }
         }
@@ -66,10 +66,10 @@ namespace DataCollection
                 return true;
             }
             string result = serialPort!.SendRequest(":read?\r\n");
-            ZenmeTra.Instance.WriteInfo("OCV得到数据: " + result);
+            JPLog.Instance.WriteInfo("OCV得到数据: " + result);
             if (result == null || result.Length == 0)
             {
-                ZenmeTra.Instance.WriteInfo("OCV错误:数据为空 ");
+                JPLog.Instance.WriteInfo("OCV错误:数据为空 ");
                 return false;
             }
             result.Replace(" ", "");//神奇的空格
@@ -85,7 +85,7 @@ namespace DataCollection
                 }
                 catch (Exception ex)
                 {
-                    ZenmeTra.Instance.WriteInfo("OCV错误: " + ex.Message);
+                    JPLog.Instance.WriteInfo("OCV错误: " + ex.Message);
                     return false;
                 }
             }

@@ -41,7 +41,7 @@ public class Rs232Thickness : Device
         }
         catch (Exception ex)
         {
-            ZenmeTra.Instance.WriteInfo("厚度检测错误: " + ex.Message);
+            JPLog.Instance.WriteInfo("厚度检测错误: " + ex.Message);
             return 0;
         }
     }
@@ -49,10 +49,10 @@ public class Rs232Thickness : Device
     public bool FetchResult(int timeout)
     {
         string result = serialPort!.SendRequest("M0\r\n");
-        ZenmeTra.Instance.WriteInfo("得到厚度数据: " + result);
+        JPLog.Instance.WriteInfo("得到厚度数据: " + result);
         if (result == null || result.Length == 0)
         {
-            ZenmeTra.Instance.WriteInfo("厚度检测错误:数据为空 ");
+            JPLog.Instance.WriteInfo("厚度检测错误:数据为空 ");
             return false;
         }
         result = result.Replace(" ", "");//神奇的空格

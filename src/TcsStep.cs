@@ -329,7 +329,7 @@ namespace DataCollection
             }
             catch (Exception e)
             {
-                ZenmeTra.Instance.WriteInfo(e.Message);
+                JPLog.Instance.WriteInfo(e.Message);
             }
         }
         #endregion

@@ -38,11 +38,11 @@ namespace DataCollection
             try
             {
                 //接收一路结果
-                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 01 ");
+                JPLog.Instance.WriteInfo("激光焊接设备 => 01 ");
                 mSerialPort.Write(WELD_POWER_CMD, 0, WELD_POWER_CMD.Length);
 
                 mSerialPort.ReadTimeout = timeout;
-                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 03 , timeout=" + timeout);
+                JPLog.Instance.WriteInfo("激光焊接设备 => 03 , timeout=" + timeout);
                 var buffer = new byte[73];
 
                 //应答可能分几次到达：读满73个字节，超时抛出异常
@@ -51,19 +51,19 @@ namespace DataCollection
                     readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
                 string replyStr = System.Text.Encoding.Default.GetString(buffer);
 
-                ZenmeTra.Instance.WriteInfo("RFNI => " + System.Text.Encoding.Default.GetString(WELD_POWER_CMD));
-                ZenmeTra.Instance.WriteInfo("RFNI <= readLen=" + readLen);
-                ZenmeTra.Instance.WriteInfo("RFNI <= " + replyStr);
+                JPLog.Instance.WriteInfo("RFNI => " + System.Text.Encoding.Default.GetString(WELD_POWER_CMD));
+                JPLog.Instance.WriteInfo("RFNI <= readLen=" + readLen);
+                JPLog.Instance.WriteInfo("RFNI <= " + replyStr);
                 mPower = replyStr.Substring(9, 5);
                 
-                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 05 ");
+                JPLog.Instance.WriteInfo("激光焊接设备 => 05 ");
                 mSerialPort.DiscardInBuffer();
 
                 return true;
             }
             catch (Exception ex)
             {
-                ZenmeTra.Instance.WriteInfo("回复异常: " + ex.Message);
+                JPLog.Instance.WriteInfo("回复异常: " + ex.Message);
             }
 
             return false;
@@ -79,14 +79,14 @@ namespace DataCollection
                 var buffer = new byte[3];
                 for (int readLen = 0; readLen < buffer.Length; )
                     readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
-                ZenmeTra.Instance.WriteInfo("RRPC => " + System.Text.Encoding.Default.GetString(RRPC_CMD));
-                ZenmeTra.Instance.WriteInfo("RRPC <= " + System.Text.Encoding.Default.GetString(buffer));
+                JPLog.Instance.WriteInfo("RRPC => " + System.Text.Encoding.Default.GetString(RRPC_CMD));
+                JPLog.Instance.WriteInfo("RRPC <= " + System.Text.Encoding.Default.GetString(buffer));
 
                 return true;
             }
             catch (Exception ex)
             {
-                ZenmeTra.Instance.WriteInfo("激光焊接设备 => 获取控制权失败：" + ex.Message);
+                JPLog.Instance.WriteInfo("激光焊接设备 => 获取控制权失败：" + ex.Message);
             }
 
 
@@ -113,7 +113,7 @@ namespace DataCollection
             catch (Exception ex)
             {
                 Status = "连接失败";
-                ZenmeTra.Instance.WriteInfo("连接失败: " + ex.Message);
+                JPLog.Instance.WriteInfo("连接失败: " + ex.Message);
                 throw new Exception("打开联赢激光器失败，" + ComPort + "是否被占用" + ex.Message);
             }
         }

@@ -73,12 +73,12 @@ namespace DataCollection.Tests
         }
 
         [Fact]
-        public void ZenmeTraWritesTimeStampedLinesToTheDaysLog()
+        public void JPLogWritesTimeStampedLinesToTheDaysLog()
         {
             string id = Guid.NewGuid().ToString("N");
-            string info = ZenmeTra.Instance.WriteInfo("a{0}b", id);
-            ZenmeTra.Instance.WriteInfo(id + "{x}");
-            ZenmeTra.Instance.WriteLine("line" + id);
+            string info = JPLog.Instance.WriteInfo("a{0}b", id);
+            JPLog.Instance.WriteInfo(id + "{x}");
+            JPLog.Instance.WriteLine("line" + id);
             string file = ".\\log\\log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt";
             string[] lines;
             using (var r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
@@ -87,7 +87,7 @@ namespace DataCollection.Tests
             Assert.Contains(info, lines);
             Assert.Single(lines, l => l.EndsWith("] " + id + "{x}"));
             Assert.Contains("line" + id, lines);
-            Assert.Equal("00 0A FF ", ZenmeTra.byteToString(new byte[] { 0, 10, 255 }));
+            Assert.Equal("00 0A FF ", JPLog.byteToString(new byte[] { 0, 10, 255 }));
         }
 
         [Fact]

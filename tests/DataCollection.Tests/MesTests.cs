@@ -155,7 +155,7 @@ namespace DataCollection.Tests
             string log = ".\\log\\log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt";
             Func<int> logged = () =>
             {
-                ZenmeTra.Instance.WriteLine("");
+                JPLog.Instance.WriteLine("");
                 using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     return reader.ReadToEnd().Split('\n').Count(l => l.Contains("MES_API: "));
             };

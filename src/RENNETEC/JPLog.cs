@@ -4,13 +4,13 @@ using System.Windows.Forms;
 
 namespace RENNETEC
 {
-    public class ZenmeTra
+    public class JPLog
     {
         const string mLogPath = ".\\log\\";
         private StreamWriter mStreamWriter;
-        public static readonly ZenmeTra Instance = new ZenmeTra();
+        public static readonly JPLog Instance = new JPLog();
         public delegate void ShowMsgCallBack(string s);
-        private ZenmeTra()
+        private JPLog()
         {
             if (!Directory.Exists(mLogPath))
             {
