@@ -42,7 +42,7 @@ namespace DataCollection
     }
 
     public delegate void DeviceStatusChanged(object obj, EventArgs args);
-    public delegate void StepMsgHandler(object obj, StepMsgEventArgscs args);
+    public delegate void StepMsgHandler(object obj, StepMsgEventArgs args);
     public delegate void NewStepProductHandler(object obj, EventArgs args);
     public delegate void StepProductStatusChangedHandler(object obj, EventArgs args);
     public delegate void NewStepRepoHandler(object obj, EventArgs args);

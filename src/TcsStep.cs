@@ -338,7 +338,7 @@ namespace DataCollection
         {
             if (mMsgHandler != null)
             {
-                StepMsgEventArgscs e = new StepMsgEventArgscs
+                StepMsgEventArgs e = new StepMsgEventArgs
                 {
                     EventTime = DateTime.Now,
                     TargetName = target,
@@ -352,7 +352,7 @@ namespace DataCollection
         {
             if (mMsgHandler != null)
             {
-                StepMsgEventArgscs e = new StepMsgEventArgscs
+                StepMsgEventArgs e = new StepMsgEventArgs
                 {
                     EventTime = DateTime.Now,
                     TargetName = "系统",
@@ -366,7 +366,7 @@ namespace DataCollection
         {
             if (mMsgHandler != null)
             {
-                StepMsgEventArgscs e = new StepMsgEventArgscs
+                StepMsgEventArgs e = new StepMsgEventArgs
                 {
                     EventTime = DateTime.Now,
                     TargetName = "系统",

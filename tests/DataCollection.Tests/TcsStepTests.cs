@@ -35,7 +35,7 @@ namespace DataCollection.Tests
             var good = new FakeDevice { Name = "good" };
             var plc = new HslOmronFinsPLC { Name = "plc" };
             step.StepDevices.AddRange(new Device[] { bad, good, plc });
-            var msgs = new List<StepMsgEventArgscs>();
+            var msgs = new List<StepMsgEventArgs>();
             var changed = new List<object>();
             step.NewMsgArrived = (o, e) => msgs.Add(e);
             step.DeviceStatusChanged = (o, e) => changed.Add(o);

@@ -2,7 +2,7 @@ using System;
 
 namespace DataCollection
 {
-    public class StepMsgEventArgscs : EventArgs
+    public class StepMsgEventArgs : EventArgs
     {
         private long id;
         private DateTime eventTime;
