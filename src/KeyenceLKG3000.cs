@@ -90,13 +90,13 @@ namespace DataCollection
             string s = await FetchResultStr();
             if(s.Length>0)
             {
-                float bRound = 1F;
+                float sign = 1F;
                 if (s[0] == '-')
-                    bRound = -1F;
+                    sign = -1F;
                 //设备未打开或通讯出错时得到的是提示文字，不是数值
                 float value;
                 if (float.TryParse(s.Substring(1), out value))
-                    return value * bRound;
+                    return value * sign;
             }
             return 0;
         }

@@ -99,7 +99,7 @@ namespace DataCollection
         }
         #endregion
 
-        #region CVS
+        #region CSV
         public void WriteProductToCsv(Product p)
         {
             if(mCsv != null)

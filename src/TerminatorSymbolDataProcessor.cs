@@ -9,7 +9,7 @@ namespace DataCollection
         {
             mData.AddRange(data);
             if (mFirstTermPos < 0)
-                mFirstTermPos = FindTermSymbos(mData, mTermSymbols);
+                mFirstTermPos = FindTermSymbols(mData, mTermSymbols);
         }
 
         public int BytesToRead()
@@ -24,7 +24,7 @@ namespace DataCollection
         }
 
 
-        private int FindTermSymbos(List<byte> inData, byte[] pattern)
+        private int FindTermSymbols(List<byte> inData, byte[] pattern)
         {
             if (inData.Count >= pattern.Length)
             {
@@ -32,15 +32,15 @@ namespace DataCollection
 
                 for (int i = 0; i <= endPos; ++i)
                 {
-                    bool mached = true;
+                    bool matched = true;
                     for (int j = 0; j < pattern.Length; ++j)
                         if (inData[i + j] != pattern[j])
                         {
-                            mached = false;
+                            matched = false;
                             break;
                         }
 
-                    if (mached)
+                    if (matched)
                         return i;
                 }
             }
@@ -60,7 +60,7 @@ namespace DataCollection
 
             mData.CopyTo(0, buffer, 0, mFirstTermPos);
             mData.RemoveRange(0, mFirstTermPos + mTermSymbols.Length);
-            mFirstTermPos = FindTermSymbos(mData, mTermSymbols);
+            mFirstTermPos = FindTermSymbols(mData, mTermSymbols);
         }
 
         #region 属性

@@ -8,7 +8,7 @@ namespace DataCollection
         #region 数据成员
 
         private int mPackSize = -1;
-        private bool mIsAcsii = true;
+        private bool mIsAscii = true;
         private int mPacketSizeBytesCount = -1;
         private List<byte> mData = new List<byte>();
 
@@ -21,7 +21,7 @@ namespace DataCollection
             mData.AddRange(data);
             if (mData.Count > mPacketSizeBytesCount)
             {
-                if (mIsAcsii)
+                if (mIsAscii)
                 {
                     string temp = "";
                     for (int i = 0; i < mPacketSizeBytesCount; ++i)
@@ -96,8 +96,8 @@ namespace DataCollection
 
         public bool IsAscii
         {
-            get { return mIsAcsii; }
-            set { mIsAcsii = value; }
+            get { return mIsAscii; }
+            set { mIsAscii = value; }
         }
 
         public int PacketSizeBytesCount
@@ -105,7 +105,7 @@ namespace DataCollection
             get { return mPacketSizeBytesCount; }
             set
             {
-                if (mIsAcsii)
+                if (mIsAscii)
                 {
                     mPacketSizeBytesCount = value;
                     return;

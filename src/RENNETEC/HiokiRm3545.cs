@@ -26,7 +26,7 @@ namespace RENNETEC
 			}
 			catch (Exception)
 			{
-				result = new Decimal(10000); ;
+				result = new Decimal(10000);
 			}
 
 			return result;
@@ -35,7 +35,7 @@ namespace RENNETEC
 
 		public void CheckTimerClose()
 		{
-			mCheckTimer.Change(-1, 100);
+			mCheckTimer.Change(Timeout.Infinite, 100);
 		}
 
 
@@ -43,7 +43,7 @@ namespace RENNETEC
 		public void CheckTimerInit(int timePeriod)
 		{
 			TimerCallback timerCallback = new TimerCallback(TimeoutHandler);
-			mCheckTimer = new Timer(timerCallback, mSerialPort, -1, timePeriod);
+			mCheckTimer = new Timer(timerCallback, mSerialPort, Timeout.Infinite, timePeriod);
 			mCheckTimer.Change(0, timePeriod);
 		}
 
@@ -71,12 +71,12 @@ namespace RENNETEC
 			}
 		}
 
-		public bool OpenHiokiRm3545(string portName, int buad)
+		public bool OpenHiokiRm3545(string portName, int baudRate)
 		{
 
 			try
 			{
-				mSerialPort = new SerialPort(portName, buad);
+				mSerialPort = new SerialPort(portName, baudRate);
 				mSerialPort.ReadTimeout = 2000;
 				mSerialPort.Open();
 			}

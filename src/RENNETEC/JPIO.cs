@@ -9,52 +9,52 @@ namespace RENNETEC
 	{
 		public List<JPIO_Handle_Reg> mJpioRegList = new List<JPIO_Handle_Reg>();
 
-		public void CheckIO(JPIO_Handle_Reg mReg, byte ioValue)
+		public void CheckIO(JPIO_Handle_Reg reg, byte ioValue)
 		{
-			for (int i = 0; i < mReg.bitList.Count; i++)
+			for (int i = 0; i < reg.bitList.Count; i++)
 			{
-				JPIO_Handle_Bit mBit = mReg.bitList[i];
-				if ((ioValue & mBit.Reg_bit) > 0)
+				JPIO_Handle_Bit bit = reg.bitList[i];
+				if ((ioValue & bit.Reg_bit) > 0)
 				{
-					if (mBit.Last_value == 0)
+					if (bit.Last_value == 0)
 					{
-						mBit.Last_value = 1;
-						mBit.value_Set_Event(mBit.Reg_bit);
+						bit.Last_value = 1;
+						bit.value_Set_Event(bit.Reg_bit);
 					}
 				}
 				else
 				{
-					if (mBit.Last_value == 1)
+					if (bit.Last_value == 1)
 					{
-						mBit.Last_value = 0;
-						mBit.value_Reset_Event(mBit.Reg_bit);
+						bit.Last_value = 0;
+						bit.value_Reset_Event(bit.Reg_bit);
 					}
 				}
 			}
 		}
 
-		public async void CheckIOAsync(JPIO_Handle_Reg mReg, byte ioValue)
+		public async void CheckIOAsync(JPIO_Handle_Reg reg, byte ioValue)
 		{
-			for (int i = 0; i < mReg.bitList.Count; i++)
+			for (int i = 0; i < reg.bitList.Count; i++)
 			{
-				JPIO_Handle_Bit mBit = mReg.bitList[i];
-				if ((ioValue & mBit.Reg_bit) > 0)
+				JPIO_Handle_Bit bit = reg.bitList[i];
+				if ((ioValue & bit.Reg_bit) > 0)
 				{
-					if (mBit.Last_value == 0)
+					if (bit.Last_value == 0)
 					{
-						mBit.Last_value = 1;
+						bit.Last_value = 1;
 						await System.Threading.Tasks.Task.Run(() => {
-							mBit.value_Set_Event(mBit.Reg_bit);
+							bit.value_Set_Event(bit.Reg_bit);
 						});
 					}
 				}
 				else
 				{
-					if (mBit.Last_value == 1)
+					if (bit.Last_value == 1)
 					{
-						mBit.Last_value = 0;
+						bit.Last_value = 0;
 						await System.Threading.Tasks.Task.Run(() => {
-							mBit.value_Reset_Event(mBit.Reg_bit);
+							bit.value_Reset_Event(bit.Reg_bit);
 						});
 					}
 				}
@@ -96,13 +96,13 @@ namespace RENNETEC
 		{
 			public void AddJPioList(byte reg_bit, Value_Set_Event value_Set_Event, Value_Reset_Event value_Reset_Event)
 			{
-				JPIO_Handle_Bit mioBit = new JPIO_Handle_Bit
+				JPIO_Handle_Bit ioBit = new JPIO_Handle_Bit
 				{
 					Reg_bit = reg_bit, 
 				};
-				mioBit.value_Set_Event += value_Set_Event;
-				mioBit.value_Reset_Event += value_Reset_Event;
-				bitList.Add(mioBit);
+				ioBit.value_Set_Event += value_Set_Event;
+				ioBit.value_Reset_Event += value_Reset_Event;
+				bitList.Add(ioBit);
 			}
 			public List<JPIO_Handle_Bit> bitList = new List<JPIO_Handle_Bit>();
 

@@ -407,25 +407,25 @@ namespace RENNETEC
             byte[] Postfix = { 0x29, 0x1F };
             byte[] valueByte = Encoding.ASCII.GetBytes(value);
             byte cmdLen = 0x00;
-            List<byte> Finallcmd = new List<byte>(); ;
+            List<byte> finalCmd = new List<byte>();
             if (type == 1)
             {
                 cmdLen = (byte)(fileCMD.Length + fileCMDEnd.Length + valueByte.Length);
                 fileCMD[2] = cmdLen;
-                Finallcmd.AddRange(fileCMD);
-                Finallcmd.AddRange(valueByte);
+                finalCmd.AddRange(fileCMD);
+                finalCmd.AddRange(valueByte);
             }
             else
             {
                 cmdLen = (byte)(fileCMD.Length + fileCMDEnd.Length + Prefix.Length + Postfix.Length + valueByte.Length);
                 fileCMD[2] = cmdLen;
-                Finallcmd.AddRange(fileCMD);
-                Finallcmd.AddRange(Prefix);
-                Finallcmd.AddRange(valueByte);
-                Finallcmd.AddRange(Postfix);
+                finalCmd.AddRange(fileCMD);
+                finalCmd.AddRange(Prefix);
+                finalCmd.AddRange(valueByte);
+                finalCmd.AddRange(Postfix);
             }
-            Finallcmd.AddRange(fileCMDEnd);
-            Byte[] allCMD = Finallcmd.ToArray();
+            finalCmd.AddRange(fileCMDEnd);
+            Byte[] allCMD = finalCmd.ToArray();
             ushort crcValue = CalcularCRC(allCMD, allCMD.Length - 2);
             allCMD[allCMD.Length - 2] = (byte)(crcValue >> 8);
             allCMD[allCMD.Length - 1] = (byte)(crcValue & 0xFF);
