@@ -67,7 +67,6 @@ namespace DataCollection
             for (int i = 0; i < gvData.Rows.Count; i++)
             {
                 string type = (string)gvData.Rows[i].Cells[2].Value;
-                object value = gvData.Rows[i].Cells[3].Value;
                 switch (type)
                 {
                     case "int":
@@ -89,7 +88,6 @@ namespace DataCollection
             }
 
             txtReply.Clear();
-            txtReply.Clear();
             StepData step = mSteps[cboStepName.SelectedIndex];
 
             JObject data = new JObject();
@@ -101,17 +99,16 @@ namespace DataCollection
                 switch (type)
                 {
                     case "int":
-                        data.Add(name, (int)Convert.ToInt32(value));
+                        data.Add(name, Convert.ToInt32(value));
                         break;
                     case "string":
                         data.Add(name, (string)value);
                         break;
                     case "float":
-                        data.Add(name, (float)Convert.ToSingle(value));
+                        data.Add(name, Convert.ToSingle(value));
                         break;
                     case "datetime":
-                        string time = gvData.Rows[i].Cells[3].Value.ToString();
-                        data.Add(name, (string)time);
+                        data.Add(name, value.ToString());
                         break;
                 }
 

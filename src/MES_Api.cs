@@ -10,8 +10,7 @@ namespace DataCollection
 {
     public class MES_Api
     {
-        private string serverRoot = "http://localhost:8081/tomcat/" +
-            "get_step_data/";
+        private string serverRoot = "http://localhost:8081/tomcat/get_step_data/";
 
         private static JObject SERVER_ERROR_MESSAGE = new JObject
         {

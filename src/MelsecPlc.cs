@@ -17,7 +17,7 @@ namespace DataCollection
         {
             mIsConnected = false;
             plc.IpAddress = Ip;
-            plc.Port = (int)Port;
+            plc.Port = Port;
             plc.ConnectTimeOut = 500;
             plc.SetPersistentConnection();
             OperateResult connect = plc.ConnectServer();

@@ -60,7 +60,6 @@ namespace DataCollection
                 {
                     string a = (string)addrs[i];
 
-                    var prevVal = ioEvent.PrevValues[a];
                     var val = ReadBool(a);
 
                     if (ioEvent.UpdateValue(a, val))
@@ -214,7 +213,7 @@ namespace DataCollection
                     return (Int16)mDebugModeData[address];
                 }
 
-                return (Int16)0;
+                return 0;
             }
             else
             {

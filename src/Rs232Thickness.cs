@@ -21,8 +21,6 @@ public class Rs232Thickness : Device
         serialPort!.Close();
         Status = "断开连接";
     }
-#pragma warning disable CS8633 // Nullability in constraints for type parameter doesn't match the constraints for type parameter from 'explicit interface implementation'.
-     
     private float ConvertToSingle(string str)
     {
         if (str == null || str.Length == 0)
@@ -45,7 +43,6 @@ public class Rs232Thickness : Device
             return 0;
         }
     }
-#pragma warning restore CS8633 // Nullability in constraints for type parameter doesn't match the constraints for type parameter from 'explicit interface implementation'.
     public bool FetchResult(int timeout)
     {
         string result = serialPort!.SendRequest("M0\r\n");

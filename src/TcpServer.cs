@@ -14,7 +14,6 @@ namespace DataCollection
                 if (listener != null)
                 {
                     Socket client = listener.EndAccept(ar);
-                    var totalAdd = (IPEndPoint) client.RemoteEndPoint;
                     mConn = client;
                     client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
                 }
@@ -54,7 +53,6 @@ namespace DataCollection
                 int buflen = 0;
                 try
                 {
-                    var totalAdd = (IPEndPoint) client.RemoteEndPoint;
                     buflen = client.EndReceive(ar);
                 }
                 catch (Exception)

@@ -325,9 +325,9 @@ namespace RENNETEC
 				}
 				else if (pi.PropertyType.Equals(typeof(DateTime)))
 				{
-					sb.Append("'" + ((DateTime)pi.GetValue(obj)).ToString("s") + "',");
+					sb.Append("'" + ((DateTime)value).ToString("s") + "',");
 				}
-				else sb.Append(pi.GetValue(obj).ToString() + ",");
+				else sb.Append(value.ToString() + ",");
 			}
 			sb.Remove(sb.Length - 1, 1); //去除末端逗号.
 			sb.Append(" where code='" + EscapeText(code) + "'");
