@@ -40,10 +40,10 @@ namespace DataCollection
         {
             string rvData = System.Text.Encoding.Default.GetString(args.Data);
             RENNETEC.JPLog.Instance.WriteInfo("DataRecevied => " + rvData);
-            string[] ars = rvData.Split(new char[] { ',' });
-            if (ars.Length > 1)
+            string[] fields = rvData.Split(new char[] { ',' });
+            if (fields.Length > 1)
             {
-                if (ars[0] == "ER")
+                if (fields[0] == "ER")
                 {
                     //ERROR
                     mCode = "";

@@ -48,23 +48,23 @@ namespace DataCollection
 
         public bool FetchResult(int timeout)
         {
-            OperateResult<short> operateResult = mDevice.ReadInt16("080");
-            OperateResult<short> operateResult2 = mDevice.ReadInt16("081");
-            if (operateResult.IsSuccess && operateResult2.IsSuccess)
+            OperateResult<short> grossHigh = mDevice.ReadInt16("080");
+            OperateResult<short> grossLow = mDevice.ReadInt16("081");
+            if (grossHigh.IsSuccess && grossLow.IsSuccess)
             {
-                OperateResult<short> operateResult3 = mDevice.ReadInt16("082");
-                OperateResult<short> operateResult4 = mDevice.ReadInt16("083");
-                if (operateResult3.IsSuccess && operateResult4.IsSuccess)
+                OperateResult<short> netHigh = mDevice.ReadInt16("082");
+                OperateResult<short> netLow = mDevice.ReadInt16("083");
+                if (netHigh.IsSuccess && netLow.IsSuccess)
                 {
-                    GrossWeight = (operateResult.Content << 16) | (operateResult2.Content & 0xFFFF);
-                    NetWeight = (operateResult3.Content << 16) | (operateResult4.Content & 0xFFFF);
+                    GrossWeight = (grossHigh.Content << 16) | (grossLow.Content & 0xFFFF);
+                    NetWeight = (netHigh.Content << 16) | (netLow.Content & 0xFFFF);
                     return true;
                 }
-                JPLog.Instance.WriteInfo("重量数据检测错误: " + operateResult3.Message + "," + operateResult4.Message);
+                JPLog.Instance.WriteInfo("重量数据检测错误: " + netHigh.Message + "," + netLow.Message);
             }
             else
             {
-                JPLog.Instance.WriteInfo("重量数据检测错误: " + operateResult.Message + "," + operateResult2.Message);
+                JPLog.Instance.WriteInfo("重量数据检测错误: " + grossHigh.Message + "," + grossLow.Message);
             }
             return false;
         }

@@ -313,13 +313,13 @@ namespace DataCollection
 
                 if (mIsWorking && tb.InvokeRequired)
                 {
-                    UpdateTextBoxValueCallback callback1 =
+                    UpdateTextBoxValueCallback callback =
                     new UpdateTextBoxValueCallback(UpdateTextBoxValue);
                     //刚关闭程序由于关闭overlab controls,需要检查控件是否被释放 
                     if (!tb.IsDisposed)
                     {
-                        object[] paramList2 = new object[] { tb, text };
-                        tb.Invoke(callback1, paramList2);
+                        object[] paramList = new object[] { tb, text };
+                        tb.Invoke(callback, paramList);
                     }
                 }
                 else
