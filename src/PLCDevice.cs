@@ -81,7 +81,7 @@ namespace DataCollection
             {
                 WriteBool(HeartBeatPlcAddress, mHeartBeatPrevValue);
 
-                mHeartBeatPrevValue = mHeartBeatPrevValue == true ? false : true;
+                mHeartBeatPrevValue = !mHeartBeatPrevValue;
             }
             catch (Exception exp)
             {

@@ -58,9 +58,9 @@ namespace RENNETEC
                         Job = ChangeStrHexToInt(data.Skip(82).Take(2).ToArray()),
                         BatchSize = ChangeStrHexToInt(data.Skip(91).Take(4).ToArray()),
                         BatchCounter = ChangeStrHexToInt(data.Skip(97).Take(4).ToArray()),
-                        TighteningStatus = data[103] == '1' ? true : false,
-                        TorqueStatus = data[106] == '1' ? true : false,
-                        AngleStatus = data[109] == '1' ? true : false,
+                        TighteningStatus = data[103] == '1',
+                        TorqueStatus = data[106] == '1',
+                        AngleStatus = data[109] == '1',
                         T_min = ChangeStrHexToInt(data.Skip(112).Take(6).ToArray()),
                         T_max = ChangeStrHexToInt(data.Skip(120).Take(6).ToArray()),
                         T_target = ChangeStrHexToInt(data.Skip(128).Take(6).ToArray()),
@@ -69,7 +69,7 @@ namespace RENNETEC
                         A_max = ChangeStrHexToInt(data.Skip(151).Take(5).ToArray()),
                         A_target = ChangeStrHexToInt(data.Skip(158).Take(5).ToArray()),
                         Angle = ChangeStrHexToInt(data.Skip(165).Take(5).ToArray()),
-                        BatchStatus = data[214] == 0x32 ? false : true,
+                        BatchStatus = data[214] != 0x32,
                         TighteningID = ChangeStrHexToInt(data.Skip(217).Take(10).ToArray())
                     };
                 }
