@@ -183,8 +183,8 @@ namespace DataCollection.Tests
             step.PLC.RefreshTimeDurationMs = 20;
 
             step.StartWorking();
-            Assert.True(WaitFor(() => msgs.Any(m => m.StartsWith("PLC执行过程中遇到错误: PLC读写失败 D40000.0: "))));
-            Assert.True(WaitFor(() => msgs.Any(m => m.StartsWith("PLC心跳写入失败: PLC读写失败 Q1: "))));
+            Assert.True(WaitFor(() => { lock (msgs) return msgs.Any(m => m.StartsWith("PLC执行过程中遇到错误: PLC读写失败 D40000.0: ")); }));
+            Assert.True(WaitFor(() => { lock (msgs) return msgs.Any(m => m.StartsWith("PLC心跳写入失败: PLC读写失败 Q1: ")); }));
             Thread.Sleep(200);
             Assert.Empty(fired); //读取失败不当作输入变化
             Assert.Single(msgs, m => m.StartsWith("PLC心跳写入失败")); //心跳停止，不反复报告
