@@ -499,15 +499,12 @@ namespace DataCollection
 
         protected override void _WriteBool(string address, bool b)
         {
-            OperateResult result = omronFinsNet.Write(address, b);
-
-            CheckResult(address, result);
+            CheckResult(address, omronFinsNet.Write(address, b));
         }
 
         protected override void _WriteShort(string address, short v)
         {
-            OperateResult result = omronFinsNet.Write(address, v);
-            CheckResult(address, result);
+            CheckResult(address, omronFinsNet.Write(address, v));
         }
 
         protected override void _WriteInt32(string address, int v)
@@ -522,14 +519,12 @@ namespace DataCollection
 
         protected override void _WriteByte(string address, byte b)
         {
-            OperateResult result = omronFinsNet.Write(address, (short)b);
-            CheckResult(address, result);
+            CheckResult(address, omronFinsNet.Write(address, (short)b));
         }
 
         protected void _WriteBytes(string address, byte[] buf)
         {
-            OperateResult result = omronFinsNet.Write(address, buf);
-            CheckResult(address, result);
+            CheckResult(address, omronFinsNet.Write(address, buf));
         }
 
         protected override void _WriteString(string address, string content)

@@ -45,10 +45,7 @@ namespace DataCollection
                 JPLog.Instance.WriteInfo("激光焊接设备 => 03 , timeout=" + timeout);
                 var buffer = new byte[73];
 
-                //应答可能分几次到达：读满73个字节，超时抛出异常
-                int readLen = 0;
-                while (readLen < buffer.Length)
-                    readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
+                int readLen = ReadReply(buffer);
                 string replyStr = System.Text.Encoding.Default.GetString(buffer);
 
                 JPLog.Instance.WriteInfo("RFNI => " + System.Text.Encoding.Default.GetString(WELD_POWER_CMD));
@@ -77,8 +74,7 @@ namespace DataCollection
                 //获取控制权
                 mSerialPort.Write(RRPC_CMD, 0, RRPC_CMD.Length);
                 var buffer = new byte[3];
-                for (int readLen = 0; readLen < buffer.Length; )
-                    readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
+                ReadReply(buffer);
                 JPLog.Instance.WriteInfo("RRPC => " + System.Text.Encoding.Default.GetString(RRPC_CMD));
                 JPLog.Instance.WriteInfo("RRPC <= " + System.Text.Encoding.Default.GetString(buffer));
 
@@ -91,6 +87,15 @@ namespace DataCollection
 
 
             return false;
+        }
+
+        //应答可能分几次到达：读满buffer，超时抛出异常
+        private int ReadReply(byte[] buffer)
+        {
+            int readLen = 0;
+            while (readLen < buffer.Length)
+                readLen += mSerialPort.Read(buffer, readLen, buffer.Length - readLen);
+            return readLen;
         }
         #endregion
 
