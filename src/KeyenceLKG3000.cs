@@ -104,6 +104,10 @@ namespace DataCollection
         {
             try
             {
+                if (mCom != null)
+                {
+                    mCom.Close();
+                }
                 mCom = new SerialPort1();
                 mCom.PortName = portName;
                 mCom.BaudRate = baudRate;

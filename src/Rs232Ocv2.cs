@@ -49,7 +49,7 @@ namespace DataCollection
             catch (Exception ex)
             {
                 JPLog.Instance.WriteInfo("OCV错误: " + ex.Message);
-                return 0;
+                throw;
             }
         }
         /// <summary>
@@ -72,7 +72,7 @@ namespace DataCollection
                 JPLog.Instance.WriteInfo("OCV错误:数据为空 ");
                 return false;
             }
-            result.Replace(" ", "");//神奇的空格
+            result = result.Replace(" ", "");//神奇的空格
             var seperator = new char[] { ',' };
             //,,311.5e-3,,3.21e+0
             string[] strs = result.Split(seperator);//分割数值
@@ -116,6 +116,7 @@ namespace DataCollection
                 }
                 catch (Exception ex)
                 {
+                    serialPort?.Close();
                     Status = "连接失败";
                     IsWorking = false;
                     if (WorkingStep != null)

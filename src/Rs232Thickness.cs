@@ -74,6 +74,7 @@ public class Rs232Thickness : Device
         }
         catch (Exception)
         {
+            serialPort?.Close();
             Status = "连接失败"; 
         }
     }

@@ -25,7 +25,6 @@ public class SerialPort1 : StreamDevice
         byte[] buf = new byte[cnt];
         mSerialPort.Read(buf, 0, cnt);
         string text=FromBytesToHexString(buf, 0, cnt);
-        mSerialPort.DiscardInBuffer();
         AddReadData(buf);
     }
     

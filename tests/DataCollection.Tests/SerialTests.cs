@@ -231,6 +231,25 @@ namespace DataCollection.Tests
         }
 
         [Fact]
+        public void Ocv2ReadsSpacedReplyAndFailsOnOneThatIsNoNumber()
+        {
+            using (var line = new PtyLine())
+            {
+                var ocv = new Rs232Ocv2 { ComPort = line.PortName };
+                ocv.Open();
+                var device = Task.Run(() => AnswerInPieces(line, ":read?", Encoding.ASCII.GetBytes("+ 311.5e-3, + 3.21e+0\r\n")));
+                Assert.True(ocv.FetchResult(500));
+                Assert.Equal(0.3115, ocv.Resitance, 4);
+                Assert.Equal(3.21, ocv.Voltage, 4);
+                device.Wait();
+                device = Task.Run(() => AnswerInPieces(line, ":read?", Encoding.ASCII.GetBytes("ERR,3.21e+0\r\n")));
+                Assert.False(ocv.FetchResult(500)); //不是数值时不当作0成功
+                device.Wait();
+                ocv.Close();
+            }
+        }
+
+        [Fact]
         public void NoAnswerFailsTheFetch()
         {
             using (var line = new PtyLine())
