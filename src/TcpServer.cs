@@ -18,6 +18,23 @@ namespace DataCollection
                     client.BeginReceive(mBuffer, 0, mBuffer.Length, SocketFlags.None, ReceiveMessage, client);
                 }
             }
+            catch (SocketException)
+            {
+                //接受或开始接收失败：丢弃这个连接，等待下一个客户端
+                if (mConn != null)
+                {
+                    mConn.Close();
+                    mConn = null;
+                }
+                try
+                {
+                    mSocket.BeginAccept(ClientAccepted, mSocket);
+                }
+                catch (ObjectDisposedException)
+                {
+                    // 服务器已关闭
+                }
+            }
             catch (Exception)
             {
                 // ignored

@@ -60,14 +60,19 @@ namespace RENNETEC
         public byte[] ReadByte(int readLength)
         {
             byte[] dstBytes = new byte[readLength];
-            mStream.Read(dstBytes, 0, readLength);
+            //应答可能分几段到达：读满readLength个字节，对方断开时抛出异常
+            for (int count = 0, n; count < readLength; count += n)
+                if ((n = mStream.Read(dstBytes, count, readLength - count)) == 0)
+                    throw new IOException("连接已断开");
             return dstBytes;
         }
 
         public async Task<byte[]> ReadByteAsync(int readLength)
         {
             var dstBytes = new byte[readLength];
-            await mStream.ReadAsync(dstBytes, 0, readLength);
+            for (int count = 0, n; count < readLength; count += n)
+                if ((n = await mStream.ReadAsync(dstBytes, count, readLength - count)) == 0)
+                    throw new IOException("连接已断开");
             return dstBytes;
         }
 
@@ -112,11 +117,9 @@ namespace RENNETEC
 
         public async Task<byte[]> SendByteAsync(byte[] bytes, int readLength)
         {
-            var dstBytes = new byte[readLength];
             mStream.Flush();
             mStream.Write(bytes, 0, bytes.Length);
-            await mStream.ReadAsync(dstBytes, 0, readLength);
-            return dstBytes;
+            return await ReadByteAsync(readLength);
         }
 
         public string SendRequest(string data)
@@ -176,8 +179,7 @@ namespace RENNETEC
                 {
                     Byte[] bytes = Encoding.Default.GetBytes(data);
                     mStream.Write(bytes, 0, bytes.Length);
-                    Byte[] readBytes = new byte[readLen];
-                    mStream.Read(readBytes, 0, readBytes.Length);
+                    Byte[] readBytes = ReadByte(readLen);
                     string returnData = Encoding.ASCII.GetString(readBytes);
                     returnData = returnData.Replace("\r", "");
                     returnData = returnData.Replace("\n", "");
@@ -217,9 +219,7 @@ namespace RENNETEC
                 {
                     mStream.Flush();
                     mStream.Write(bytes, 0, bytes.Length);
-                    byte[] readBytes = new byte[readLength];
-                    mStream.Read(readBytes, 0, readLength);
-                    return readBytes;
+                    return ReadByte(readLength);
                 }
                 catch (Exception)
                 {

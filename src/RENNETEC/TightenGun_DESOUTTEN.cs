@@ -100,7 +100,7 @@ namespace RENNETEC
         /// </summary>
         public void CloseHeartBeatTimer()
         {
-            mHeartBeatTimer.Change(Timeout.Infinite, 100);
+            mHeartBeatTimer?.Change(Timeout.Infinite, 100);
         }
         /// <summary>
         /// 心跳定时器的回调函数
@@ -150,6 +150,8 @@ namespace RENNETEC
             }
             catch (Exception ex)
             {
+                ConnectStatus = false;
+                mTightenClient.Close();
                 throw new Exception("连接扭矩枪失败:" + ex.Message);
             }
         }

@@ -250,6 +250,49 @@ namespace DataCollection.Tests
         }
 
         [Fact]
+        public void JPTcpClientReadsReplyArrivingInPiecesWholeAndGunFailsOnCutReply()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var reply = Encoding.ASCII.GetBytes("00240005001         0038\0");
+            var c = new JPTcpClient("127.0.0.1", port);
+            c.Open();
+            using (var peer = listener.AcceptTcpClient())
+            {
+                //对端把应答分两段发出，如同分几个TCP段到达
+                Func<Task> answerInPieces = () => Task.Run(() => { peer.GetStream().Write(reply, 0, 10); Thread.Sleep(100); peer.GetStream().Write(reply, 10, 15); });
+                var device = answerInPieces();
+                Assert.Equal(reply, c.ReadByte(25));
+                device.Wait();
+                device = answerInPieces();
+                Assert.Equal(reply, c.SendRequest2(Encoding.ASCII.GetBytes("00220038            05\0"), 25));
+                device.Wait();
+                c.Close();
+            }
+
+            //连接应答只到一半对端就停止发送：连接失败，扭矩枪关闭连接
+            var gunPeer = Task.Run(() =>
+            {
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var s = peer.GetStream();
+                    s.Read(new byte[21], 0, 21);
+                    s.Write(reply, 0, 10);
+                    peer.Client.Shutdown(SocketShutdown.Send);
+                    s.ReadTimeout = 3000;
+                    return s.Read(new byte[1], 0, 1);
+                }
+            });
+            var gun = new TightenGun_DESOUTTEN("127.0.0.1", port);
+            Assert.StartsWith("连接扭矩枪失败", Assert.Throws<Exception>(() => gun.Connect_TightenTool()).Message);
+            Assert.False(gun.ConnectStatus);
+            Assert.Equal(0, gunPeer.Result);
+            gun.Disconnect_TightenTool(); //未启动心跳时也能断开
+            listener.Stop();
+        }
+
+        [Fact]
         public void TerminatorSymbolDataProcessorJoinsAndSplitsPackets()
         {
             var p = new TerminatorSymbolDataProcessor { Pattern = Encoding.ASCII.GetBytes("\r\n") };
