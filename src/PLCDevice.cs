@@ -4,6 +4,7 @@ namespace DataCollection
     using HslCommunication.Profinet.Omron;
     using System;
     using System.Collections;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Net;
     using System.Net.Sockets;
@@ -15,7 +16,7 @@ namespace DataCollection
         private String ip;
         private short port;
         protected bool mIsConnected;
-        Dictionary<string, object> mDebugModeData = new Dictionary<string, object>();
+        ConcurrentDictionary<string, object> mDebugModeData = new ConcurrentDictionary<string, object>();
         private JPIoEvent ioEvent = new JPIoEvent();
         private string mHeartBeatPlcAddress = "";
         private int mRefreshTimeoutDurationMs = 100;
@@ -37,6 +38,7 @@ namespace DataCollection
 
         public override void Close()
         {
+            mHeartBeatTimer.Change(Timeout.Infinite, 1000);
             if (IsDebugMode)
             {
                 mIsConnected = false;

@@ -274,6 +274,10 @@ namespace DataCollection.Tests
             conn.PerformClick();
             Assert.Equal("连接PLC", conn.Text);
             Assert.False(step.PLC.IsConnected);
+            Thread.Sleep(150);
+            bool beat = mPlc.Memory.GetBool("W0.0");
+            Thread.Sleep(300);
+            Assert.Equal(beat, mPlc.Memory.GetBool("W0.0")); //断开PLC后心跳不再写入
             conn.PerformClick();
             Assert.True(step.PLC.IsConnected);
 
