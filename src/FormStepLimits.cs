@@ -38,6 +38,19 @@ namespace DataCollection
         private void btnSave_Click(object sender, EventArgs e)
         {
             txtReply.Clear();
+            try
+            {
+                foreach (DataGridViewRow row in gridLimits.Rows)
+                {
+                    Convert.ToSingle(row.Cells[colLowLimit.Index].Value);
+                    Convert.ToSingle(row.Cells[colUpLimit.Index].Value);
+                }
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("上下限必须是数值");
+                return;
+            }
             foreach (DataGridViewRow row in gridLimits.Rows)
             {
                 var data = new JObject

@@ -86,6 +86,11 @@ namespace DataCollection
                 MessageBox.Show("条码不能为空");
                 return;
             }
+            if (cboStepName.SelectedIndex < 0)
+            {
+                MessageBox.Show("请选择工序");
+                return;
+            }
 
             txtReply.Clear();
             StepData step = mSteps[cboStepName.SelectedIndex];

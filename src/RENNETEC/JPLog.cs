@@ -8,6 +8,7 @@ namespace RENNETEC
     {
         const string mLogPath = ".\\log\\";
         private StreamWriter mStreamWriter;
+        private string mFileName;
         public static readonly JPLog Instance = new JPLog();
         public delegate void ShowMsgCallBack(string s);
         private JPLog()
@@ -17,7 +18,20 @@ namespace RENNETEC
                 Directory.CreateDirectory(mLogPath);
             }
             string fn = mLogPath+"log_"+DateTime.Now.ToString("yyyy_MM_dd")+".txt";
+            mFileName = fn;
             mStreamWriter = new StreamWriter(fn, true);
+        }
+
+        //过了零点：换到当天的日志文件
+        private void CheckDate()
+        {
+            string fn = mLogPath+"log_"+DateTime.Now.ToString("yyyy_MM_dd")+".txt";
+            if (fn != mFileName)
+            {
+                mStreamWriter.Close();
+                mStreamWriter = new StreamWriter(fn, true);
+                mFileName = fn;
+            }
         }
 
         public static string byteToString(byte[] value)
@@ -42,6 +56,7 @@ namespace RENNETEC
                 string.Format(format, obj));
             try
             {
+                CheckDate();
                 mStreamWriter.WriteLine(s);
                 mStreamWriter.Flush();
             }
@@ -56,6 +71,7 @@ namespace RENNETEC
         {
             try
             {
+                CheckDate();
                 mStreamWriter.WriteLine(msg);
                 mStreamWriter.Flush();
             }

@@ -83,6 +83,29 @@ namespace DataCollection.Tests
             error?.Throw();
         }
 
+        /// <summary>
+        /// 点击按钮并关闭它弹出的消息框；返回是否弹出了消息框
+        /// </summary>
+        private static bool ClickAndCloseMessageBox(Button button)
+        {
+            bool seen = false;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().DeclaringType == typeof(MessageBox));
+                    if (box == null)
+                        return;
+                    timer.Stop();
+                    seen = true;
+                    box.Close();
+                };
+                timer.Start();
+                button.PerformClick();
+            }
+            return seen;
+        }
+
         [Fact]
         public void UploadThenGetStepData()
         {
@@ -210,6 +233,12 @@ namespace DataCollection.Tests
                 Find<Button>(form, "btnUpload").PerformClick();
                 Assert.Contains(code, Find<Control>(form, "txtReq").Text);
                 Assert.Equal(0, (int)JObject.Parse(Find<Control>(form, "txtReply").Text)["code"]!);
+
+                //未选中工序(如输入了不在列表中的名称)：提示而不上传
+                Find<ComboBox>(form, "cboStepName").SelectedIndex = -1;
+                Find<Control>(form, "txtReq").Text = "";
+                Assert.True(ClickAndCloseMessageBox(Find<Button>(form, "btnUpload")));
+                Assert.Equal("", Find<Control>(form, "txtReq").Text);
             });
 
             Assert.Matches("^ME[0-9]{10}$", code);
@@ -275,6 +304,9 @@ namespace DataCollection.Tests
                 var grid = Find<DataGridView>(form, "gridLimits");
                 Assert.Equal(new[] { "weld_current", "weld_voltage" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[2].Value));
                 grid.Rows[1].Cells[3].Value = "12.5";
+                grid.Rows[1].Cells[4].Value = "abc";
+                Assert.True(ClickAndCloseMessageBox(Find<Button>(form, "btnSave"))); //不是数值：提示，哪一行都不保存
+                Assert.Equal(new[] { 1.0, 10.0 }, mMes.GetRecordList("step_limits", "*", "comp_name='module'", false, "id", 0, -1)["data"]!.Select(d => (double)d["low_limit"]!));
                 grid.Rows[1].Cells[4].Value = "18";
                 Find<Button>(form, "btnSave").PerformClick();
                 Assert.Equal(2, Find<Control>(form, "txtReply").Text.Split('\n').Count(l => l.Contains("\"code\": 0")));
