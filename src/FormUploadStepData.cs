@@ -96,28 +96,36 @@ namespace DataCollection
             StepData step = mSteps[cboStepName.SelectedIndex];
 
             JObject data = new JObject();
-            for (int i = 0; i < gvData.Rows.Count; i++)
+            try
             {
-                string name = (string)gvData.Rows[i].Cells[0].Value;
-                string type = (string)gvData.Rows[i].Cells[2].Value;
-                object value = gvData.Rows[i].Cells[3].Value;
-                switch (type)
+                for (int i = 0; i < gvData.Rows.Count; i++)
                 {
-                    case "int":
-                        data.Add(name, Convert.ToInt32(value));
-                        break;
-                    case "string":
-                        data.Add(name, (string)value);
-                        break;
-                    case "float":
-                        data.Add(name, Convert.ToSingle(value));
-                        break;
-                    case "datetime":
-                        data.Add(name, value.ToString());
-                        break;
+                    string name = (string)gvData.Rows[i].Cells[0].Value;
+                    string type = (string)gvData.Rows[i].Cells[2].Value;
+                    object value = gvData.Rows[i].Cells[3].Value;
+                    switch (type)
+                    {
+                        case "int":
+                            data.Add(name, Convert.ToInt32(value));
+                            break;
+                        case "string":
+                            data.Add(name, (string)value);
+                            break;
+                        case "float":
+                            data.Add(name, Convert.ToSingle(value));
+                            break;
+                        case "datetime":
+                            data.Add(name, value.ToString());
+                            break;
+                    }
+
+
                 }
-
-
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("数据内容格式不正确");
+                return;
             }
             //添加条码属性
             data.Add(mCompName + "_code", txtCode.Text);

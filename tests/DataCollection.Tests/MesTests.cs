@@ -234,9 +234,11 @@ namespace DataCollection.Tests
                 Assert.Contains(code, Find<Control>(form, "txtReq").Text);
                 Assert.Equal(0, (int)JObject.Parse(Find<Control>(form, "txtReply").Text)["code"]!);
 
-                //未选中工序(如输入了不在列表中的名称)：提示而不上传
-                Find<ComboBox>(form, "cboStepName").SelectedIndex = -1;
+                //内容不是数值，或未选中工序(如输入了不在列表中的名称)：提示而不上传
                 Find<Control>(form, "txtReq").Text = "";
+                grid.Rows[1].Cells[3].Value = "abc";
+                Assert.True(ClickAndCloseMessageBox(Find<Button>(form, "btnUpload")));
+                Find<ComboBox>(form, "cboStepName").SelectedIndex = -1;
                 Assert.True(ClickAndCloseMessageBox(Find<Button>(form, "btnUpload")));
                 Assert.Equal("", Find<Control>(form, "txtReq").Text);
             });
