@@ -20,20 +20,8 @@ namespace DataCollection
             }
             catch (SocketException)
             {
-                //接受或开始接收失败：丢弃这个连接，等待下一个客户端
-                if (mConn != null)
-                {
-                    mConn.Close();
-                    mConn = null;
-                }
-                try
-                {
-                    mSocket.BeginAccept(ClientAccepted, mSocket);
-                }
-                catch (ObjectDisposedException)
-                {
-                    // 服务器已关闭
-                }
+                //接受或开始接收失败：丢弃这个连接
+                AcceptNext(mConn);
             }
             catch (Exception)
             {
@@ -87,18 +75,24 @@ namespace DataCollection
                 }
                 else if (mConn == client)
                 {
-                    //客户端已断开：关闭它，等待下一个客户端
-                    mConn = null;
-                    client.Close();
-                    try
-                    {
-                        mSocket.BeginAccept(ClientAccepted, mSocket);
-                    }
-                    catch (ObjectDisposedException)
-                    {
-                        // 服务器已关闭
-                    }
+                    //客户端已断开
+                    AcceptNext(client);
                 }
+            }
+        }
+
+        //关闭这个客户端，等待下一个客户端
+        private void AcceptNext(Socket client)
+        {
+            mConn = null;
+            client?.Close();
+            try
+            {
+                mSocket.BeginAccept(ClientAccepted, mSocket);
+            }
+            catch (ObjectDisposedException)
+            {
+                // 服务器已关闭
             }
         }
 

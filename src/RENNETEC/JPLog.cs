@@ -17,18 +17,16 @@ namespace RENNETEC
             {
                 Directory.CreateDirectory(mLogPath);
             }
-            string fn = mLogPath+"log_"+DateTime.Now.ToString("yyyy_MM_dd")+".txt";
-            mFileName = fn;
-            mStreamWriter = new StreamWriter(fn, true);
+            CheckDate();
         }
 
-        //过了零点：换到当天的日志文件
+        //打开当天的日志文件；过了零点时换到新的一天
         private void CheckDate()
         {
             string fn = mLogPath+"log_"+DateTime.Now.ToString("yyyy_MM_dd")+".txt";
             if (fn != mFileName)
             {
-                mStreamWriter.Close();
+                mStreamWriter?.Close();
                 mStreamWriter = new StreamWriter(fn, true);
                 mFileName = fn;
             }
